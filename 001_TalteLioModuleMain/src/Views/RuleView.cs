@@ -1,0 +1,16 @@
+using TalteLio.Infrastructure.SharedApp.Constants;
+using TalteLio.Infrastructure.SharedApp.Services;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TalteLio.ModuleMain.Views
+{
+    public partial class RuleView : UserControl
+    {
+        public RuleView()
+        {
+            // grdEntities and TxtRuleDetails stay null until this call assigns them.
+            InitializeComponent();
+        }
+    }
+}

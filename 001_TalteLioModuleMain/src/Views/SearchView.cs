@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace TalteLio.ModuleMain.Views
+{
+    public partial class SearchView : UserControl
+    {
+        public SearchView()
+        {
+            // Builds the XAML layout; the markup holds only an empty Grid.
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+
+namespace TalteLio.Domain.Model
+{
+    /// <summary>
+    /// Connection settings for one database, with change notifications so bound fields refresh when
+    /// a value changes.
+    /// </summary>
+    public class DbConnection : UpdatedByBaseModel
+    {
+        DBVendor _vendor;
+        string _dbAlias;
+        string _dbHost;
+        string _database;
+        string _userId;
+        string _password;
+        bool _isTrustedConnection;
+        string _provider;
+
+        public DbConnection()
+        {
+        }
+
+        public DBVendor Vendor
+        {
+            get { return _vendor; }
+            set
+            {
+                _vendor = value;
+                // Choosing SQL Server switches trusted connection on; any other vendor leaves the
+                // current setting as it is.
+                if (_vendor == DBVendor.SQLSERVER)
+                    this.IsTrustedConnection = true;
+                // These two are computed from Vendor, so they are raised here by name; Vendor
+                // itself raises no notification of its own.
+                NotifyPropertyChanged("IsUserRequired");
+                NotifyPropertyChanged("IsTrustedConnectionAvailable");
+            }
+        }
+
+        public string DbAlias
+        {
+            get { return _dbAlias; }
+            set
+            {
+                _dbAlias = value;
+                // A null value is stored but raises no notification, so bound fields keep showing
+                // the old text; the same holds for the other string setters.
+                if (_dbAlias != null)
+                    NotifyPropertyChanged("DbAlias");
+            }
+        }
+
+        public string DbHost
+        {
+            get { return _dbHost; }
+            set
+            {
+                _dbHost = value;
+                if (_dbHost != null)
+                    NotifyPropertyChanged("DbHost");
+            }
+        }
+
+        public string Database
+        {
+            get { return _database; }
+            set
+            {
+                _database = value;
+                if (_database != null)
+                    NotifyPropertyChanged("Database");
+            }
+        }
+
+        public string Provider
+        {
+            get { return _provider; }
+            set
+            {
+                _provider = value;
+                if (_provider != null)
+                    NotifyPropertyChanged("Provider");
+            }
+        }
+
+        public string UserId
+        {
+            get { return _userId; }
+            set
+            {
+                _userId = value;
+                if (_userId != null)
+                    NotifyPropertyChanged("UserId");
+            }
+        }
+
+        public string Password
+        {
+            get { return _password; }
+            set
+            {
+                _password = value;
+                if (_password != null)
+                    NotifyPropertyChanged("Password");
+            }
+        }
+
+        public bool IsTrustedConnectionAvailable { get { return this.Vendor == DBVendor.SQLSERVER; } }
+        public bool IsTrustedConnection
+        {
+            get
+            {
+                return _isTrustedConnection;
+            }
+            set
+            {
+                _isTrustedConnection = value;
+                NotifyPropertyChanged("IsTrustedConnection");
+            }
+        }
+
+        public bool IsUserRequired
+        {
+            get
+            {
+                // Reads as IsTrustedConnection == (Vendor == ORACLE): for Oracle this is true only
+                // when trusted, for other vendors only when not trusted.
+                return (IsTrustedConnection == (false || this.Vendor == DBVendor.ORACLE));
+            }
+        }
+
+        public string ConnectionString
+        {
+            get
+            {
+                string result = "";
+                if (Vendor == DBVendor.ORACLE)
+                {
+                    // Database is written under the User Id key; with a password login a second
+                    // User Id from UserId is appended after it.
+                    result = "Data Source=" + this.DbHost + ";User Id=" + this.Database + ";";
+                    if (IsTrustedConnection)
+                        result = result + "Integrated Security=yes";
+                    else
+                    {
+                        // A null password becomes empty text, so the result ends in "Password=;"
+                        // rather than in nothing.
+                        string dbPassword = this.Password != null ? this.Password.ToString() : "";
+                        result = result + "User Id=" + this.UserId + ";Password=" + dbPassword + ";";
+                    }
+                }
+                else if (Vendor == DBVendor.MYSQL)
+                {
+                    // Only host, user and password go in; Database and trusted connection are not
+                    // used for this vendor.
+                    result = "Server=" + this.DbHost + ";User ID=" + this.UserId + ";Password=" + this.Password + ";";
+                }
+
+                // Vendors other than Oracle and MySQL, SQL Server included, yield an empty string.
+                return result;
+            }
+        }
+
+        public string ConnectionDetails
+        {
+            get
+            {
+                string result;
+                // This getter is not the reverse of the setter: it writes keys such as "Alias" and
+                // "Oracle=", while the setter looks for "DbAlias" and "Provider".
+                result = "Alias=" + this.DbAlias + ";";
+                if (Vendor == DBVendor.ORACLE)
+                    result = result + "Oracle=" + ConnectionString;
+                else if (Vendor == DBVendor.MYSQL)
+                    result = result + "MySql=" + ConnectionString;
+                return result;
+            }
+            set
+            {
+                string tmpValue;
+                Dictionary<string, string> result;
+                char[] delimiterChars = { ';' };
+                char[] separatorChars = { '=' };
+                tmpValue = "";
+                // Null or text without ';' leaves every field unchanged.
+                if ((value != null) && (value.Contains(";")))
+                {
+                    result = new Dictionary<string, string>();
+                    string[] items;
+                    items = value.Split(delimiterChars);
+                    foreach (string item in items)
+                    {
+                        string[] pair;
+                        // Only the text before the second '=' is kept, so a value containing '='
+                        // is cut short; entries without '=' are skipped.
+                        pair = item.Split(separatorChars);
+                        if (pair.Length > 1)
+                            result.Add(pair[0], pair[1]);
+                    }
+                    if (result.TryGetValue("DbAlias", out tmpValue))
+                        this.DbAlias = tmpValue;
+                    if (result.TryGetValue("Provider", out tmpValue))
+                    {
+                        // Only an exact, case-sensitive "System.Data.SqlClient" match is treated
+                        // as SQL Server; that branch returns before the trusted-connection and
+                        // Database keys are read.
+                        if (result["Provider"] == "System.Data.SqlClient")
+                        {
+                            this.Vendor = DBVendor.SQLSERVER;
+                            this.Provider = tmpValue;
+                            if (result.TryGetValue("Data Source", out tmpValue))
+                                this.DbHost = tmpValue;
+                            if (result.TryGetValue("User ID", out tmpValue))
+                                this.UserId = tmpValue;
+                            if (result.TryGetValue("Password", out tmpValue))
+                                this.Password = tmpValue;
+                            return;
+                        }
+                    }
+                    // Every other input, with or without a Provider key, is treated as MySQL.
+                    this.Vendor = DBVendor.MYSQL;
+                    // This is the Provider text when the key exists, and null otherwise, as
+                    // TryGetValue sets it to null on a miss.
+                    this.Provider = tmpValue;
+                    if (result.TryGetValue("Data Source", out tmpValue))
+                        this.DbHost = tmpValue;
+                    if (result.TryGetValue("Database", out tmpValue))
+                        this.Database = tmpValue;
+                    if (result.TryGetValue("Trusted_Connection", out tmpValue))
+                        this.IsTrustedConnection = bool.Parse(tmpValue);
+                    // This reads the flag after parsing; if the key is absent, a value already set
+                    // stays and decides whether UserId and Password are read.
+                    if (!this.IsTrustedConnection)
+                    {
+                        if (result.TryGetValue("UserId", out tmpValue))
+                            this.UserId = tmpValue;
+                        if (result.TryGetValue("Password", out tmpValue))
+                            this.Password = tmpValue;
+                    }
+                }
+            }
+        }
+    }
+}
