@@ -1,0 +1,1 @@
+namespace TalteLio.WebApi { static class Program { static void Main(string[] args) { } } }
