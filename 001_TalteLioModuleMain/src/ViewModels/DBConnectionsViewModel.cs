@@ -477,7 +477,7 @@ namespace TalteLio.ModuleMain.ViewModels
         {
             // With no selection this is true. With a selection it is true only for
             // MicrosoftSqlServer.
-            get { return (this.SelectedConnection != null ? this.SelectedConnection.Vendor == TalteLio.Domain.DbVendor.MicrosoftSqlServer : true); }
+            get { return (this.SelectedConnection != null ? this.SelectedConnection.Vendor == DBVendor.SQLServer : true); }
         }
 
         /// <summary>

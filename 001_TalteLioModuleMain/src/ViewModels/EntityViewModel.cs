@@ -252,7 +252,7 @@ namespace TalteLio.ModuleMain.ViewModels
             _modelDirections = new ObservableCollection<AttributeDirection>();
             _modelDirections.Add(AttributeDirection.Input);
             _modelDirections.Add(AttributeDirection.Output);
-            _modelDirections.Add(AttributeDirection.InputOutput);
+            _modelDirections.Add(AttributeDirection.InOut);
         }
 
         private void RefreshEntityTypes(string msg)

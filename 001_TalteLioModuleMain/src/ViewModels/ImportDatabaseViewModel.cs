@@ -233,7 +233,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 case DbObjectType.View:
                     theList = SelectedDbObjectQuery.GetDbViews(SelectedConnection.ConnectionString);
                     break;
-                case DbObjectType.Procedure:
+                case DbObjectType.StoredProcedure:
                     theList = SelectedDbObjectQuery.GetDbProcedures(SelectedConnection.ConnectionString);
                     break;
                 default:

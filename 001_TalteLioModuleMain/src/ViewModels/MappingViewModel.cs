@@ -8,7 +8,6 @@ using TalteLio.Contracts;
 using System.Collections.ObjectModel;
 using System.Windows;
 using TalteLio.Infrastructure;
-using TalteLio.Domain.Extensions;
 using ActiproSoftware.Windows.Controls.Docking;
 using Attribute = TalteLio.Domain.Model.Attribute;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using TalteLio.Domain.EntityModel;
 
 namespace TalteLio.ModuleMain.Views
 {

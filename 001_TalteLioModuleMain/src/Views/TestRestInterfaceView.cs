@@ -1,5 +1,3 @@
-using TalteLio.Infrastructure.SharedApp.Constants;
-using TalteLio.Infrastructure.SharedApp.Services;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -16,7 +16,7 @@ namespace TalteLio.DataLayer
             {
                 return new OracleObjectQuery(proxy);
             }
-            if (vendor == DBVendor.Microsoft_SQLServer)
+            if (vendor == DBVendor.SQLServer)
             {
                 return new SqlServerObjectQuery(proxy);
             }

@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Data.OracleClient;
 using TalteLio.Contracts;
 using TalteLio.Domain.Model;
+using DbConnection = System.Data.Common.DbConnection;
 
 namespace TalteLio.DataLayer
 {
@@ -153,7 +154,7 @@ namespace TalteLio.DataLayer
     order by owner, table_name, column_id
 ";
                 }
-                else if (selectedDbObject.DbObjectType == DbObjectType.StoreProcedure)
+                else if (selectedDbObject.DbObjectType == DbObjectType.StoredProcedure)
                 {
                     cmdString =
   @"select 
@@ -273,7 +274,7 @@ namespace TalteLio.DataLayer
                     DbObject dbo = new DbObject()
                     {
                         Name = reader.GetString(0),
-                        DbObjectType = DbObjectType.StoreProcedure
+                        DbObjectType = DbObjectType.StoredProcedure
                     };
                     dbObjects.Add(dbo);
                 }

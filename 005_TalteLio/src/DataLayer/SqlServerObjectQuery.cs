@@ -74,7 +74,7 @@ namespace TalteLio.DataLayer
         /// <returns>A list of stored procedures</returns>
         public override List<DbObject> GetDbProcedures(string connStr)
         {
-            return this.GetDbEntities(connStr, DbObjectType.Procedure);
+            return this.GetDbEntities(connStr, DbObjectType.StoredProcedure);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace TalteLio.DataLayer
                     case DbObjectType.View:
                         dbtype.Value = "V";
                         break;
-                    case DbObjectType.Procedure:
+                    case DbObjectType.StoredProcedure:
                         dbtype.Value = "P";
                         break;
                 }
@@ -194,7 +194,7 @@ namespace TalteLio.DataLayer
                     cmd.Parameters.Add(dbobject);
                     cmd.Parameters.Add(dbtype);
                 }
-                else if (selectedDbObject.DbObjectType == DbObjectType.Procedure)
+                else if (selectedDbObject.DbObjectType == DbObjectType.StoredProcedure)
                 {
                     // sys.parameters has no nullability column, so is_nullable is returned as a
                     // constant false (bit 0). Every procedure parameter therefore gets MinOccurs =
@@ -230,7 +230,7 @@ namespace TalteLio.DataLayer
 
                 int ordDefault = -1;
                 int ordIsOutput = -1;
-                if (selectedDbObject.DbObjectType == DbObjectType.Procedure)
+                if (selectedDbObject.DbObjectType == DbObjectType.StoredProcedure)
                 {
                     // These two columns exist only in the procedure query. For tables and views
                     // the ordinals stay at -1 and are never read.
@@ -279,7 +279,7 @@ namespace TalteLio.DataLayer
 
                     attr.MaxOccurs = 1;
 
-                    if (selectedDbObject.DbObjectType == DbObjectType.Procedure)
+                    if (selectedDbObject.DbObjectType == DbObjectType.StoredProcedure)
                     {
                         if (!dr.IsDBNull(ordDefault))
                         {

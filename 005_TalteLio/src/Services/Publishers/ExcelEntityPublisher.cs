@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using TalteLio.Domain.Helpers;
 using TalteLio.Domain.Model;
 using TalteLio.Services.Helpers;
 using Excel = Microsoft.Office.Interop.Excel;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using TalteLio.Domain.Helpers;
 using TalteLio.Services.Helpers;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Runtime.InteropServices;

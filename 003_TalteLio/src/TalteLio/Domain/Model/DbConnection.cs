@@ -30,7 +30,7 @@ namespace TalteLio.Domain.Model
                 _vendor = value;
                 // Choosing SQL Server switches trusted connection on; any other vendor leaves the
                 // current setting as it is.
-                if (_vendor == DBVendor.SQLSERVER)
+                if (_vendor == DBVendor.SQLServer)
                     this.IsTrustedConnection = true;
                 // These two are computed from Vendor, so they are raised here by name; Vendor
                 // itself raises no notification of its own.
@@ -107,7 +107,7 @@ namespace TalteLio.Domain.Model
             }
         }
 
-        public bool IsTrustedConnectionAvailable { get { return this.Vendor == DBVendor.SQLSERVER; } }
+        public bool IsTrustedConnectionAvailable { get { return this.Vendor == DBVendor.SQLServer; } }
         public bool IsTrustedConnection
         {
             get
@@ -127,7 +127,7 @@ namespace TalteLio.Domain.Model
             {
                 // Reads as IsTrustedConnection == (Vendor == ORACLE): for Oracle this is true only
                 // when trusted, for other vendors only when not trusted.
-                return (IsTrustedConnection == (false || this.Vendor == DBVendor.ORACLE));
+                return (IsTrustedConnection == (false || this.Vendor == DBVendor.Oracle));
             }
         }
 
@@ -136,7 +136,7 @@ namespace TalteLio.Domain.Model
             get
             {
                 string result = "";
-                if (Vendor == DBVendor.ORACLE)
+                if (Vendor == DBVendor.Oracle)
                 {
                     // Database is written under the User Id key; with a password login a second
                     // User Id from UserId is appended after it.
@@ -151,6 +151,14 @@ namespace TalteLio.Domain.Model
                         result = result + "User Id=" + this.UserId + ";Password=" + dbPassword + ";";
                     }
                 }
+                else if (Vendor == DBVendor.SQLServer)
+                {
+                    result = "Data Source=" + this.DbHost + ";Initial Catalog=" + this.Database + ";";
+                    if (IsTrustedConnection)
+                        result = result + "Integrated Security=True;";
+                    else
+                        result = result + "User ID=" + this.UserId + ";Password=" + this.Password + ";";
+                }
                 else if (Vendor == DBVendor.MYSQL)
                 {
                     // Only host, user and password go in; Database and trusted connection are not
@@ -158,7 +166,6 @@ namespace TalteLio.Domain.Model
                     result = "Server=" + this.DbHost + ";User ID=" + this.UserId + ";Password=" + this.Password + ";";
                 }
 
-                // Vendors other than Oracle and MySQL, SQL Server included, yield an empty string.
                 return result;
             }
         }
@@ -168,13 +175,15 @@ namespace TalteLio.Domain.Model
             get
             {
                 string result;
-                // This getter is not the reverse of the setter: it writes keys such as "Alias" and
-                // "Oracle=", while the setter looks for "DbAlias" and "Provider".
-                result = "Alias=" + this.DbAlias + ";";
-                if (Vendor == DBVendor.ORACLE)
-                    result = result + "Oracle=" + ConnectionString;
+                // Written with the keys the setter reads back; the provider names the vendor.
+                result = "DbAlias=" + this.DbAlias + ";Provider=";
+                if (Vendor == DBVendor.Oracle)
+                    result = result + "System.Data.OracleClient";
                 else if (Vendor == DBVendor.MYSQL)
-                    result = result + "MySql=" + ConnectionString;
+                    result = result + "MySql.Data.MySqlClient";
+                else
+                    result = result + "System.Data.SqlClient";
+                result = result + ";Data Source=" + this.DbHost + ";Database=" + this.Database + ";Trusted_Connection=" + this.IsTrustedConnection + ";UserId=" + this.UserId + ";Password=" + this.Password + ";";
                 return result;
             }
             set
@@ -201,26 +210,16 @@ namespace TalteLio.Domain.Model
                     }
                     if (result.TryGetValue("DbAlias", out tmpValue))
                         this.DbAlias = tmpValue;
-                    if (result.TryGetValue("Provider", out tmpValue))
-                    {
-                        // Only an exact, case-sensitive "System.Data.SqlClient" match is treated
-                        // as SQL Server; that branch returns before the trusted-connection and
-                        // Database keys are read.
-                        if (result["Provider"] == "System.Data.SqlClient")
-                        {
-                            this.Vendor = DBVendor.SQLSERVER;
-                            this.Provider = tmpValue;
-                            if (result.TryGetValue("Data Source", out tmpValue))
-                                this.DbHost = tmpValue;
-                            if (result.TryGetValue("User ID", out tmpValue))
-                                this.UserId = tmpValue;
-                            if (result.TryGetValue("Password", out tmpValue))
-                                this.Password = tmpValue;
-                            return;
-                        }
-                    }
-                    // Every other input, with or without a Provider key, is treated as MySQL.
-                    this.Vendor = DBVendor.MYSQL;
+                    // Only an exact, case-sensitive "System.Data.SqlClient" or
+                    // "System.Data.OracleClient" provider names SQL Server or Oracle; every other
+                    // input, with or without a Provider key, is treated as MySQL.
+                    result.TryGetValue("Provider", out tmpValue);
+                    if (tmpValue == "System.Data.SqlClient")
+                        this.Vendor = DBVendor.SQLServer;
+                    else if (tmpValue == "System.Data.OracleClient")
+                        this.Vendor = DBVendor.Oracle;
+                    else
+                        this.Vendor = DBVendor.MYSQL;
                     // This is the Provider text when the key exists, and null otherwise, as
                     // TryGetValue sets it to null on a miss.
                     this.Provider = tmpValue;

@@ -14,7 +14,8 @@ namespace TalteLio.Domain.Model
   public enum DBVendor
   {
     SQLServer,
-    Oracle
+    Oracle,
+    MYSQL
   }
   public enum DbObjectType
   {

@@ -1,4 +1,3 @@
-using TalteLio.Domain.Model.Interfaces;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
