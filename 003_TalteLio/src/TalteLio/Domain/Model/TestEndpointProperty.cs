@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Runtime.Serialization;
 
 #endregion
 
@@ -47,6 +48,7 @@ namespace TalteLio.Domain.Model
             get { return _testEndpointId; }
             set { _testEndpointId = value; }
         }
+        [IgnoreDataMember]
         public TestEndpoint TestEndpoint
         {
             get { return _testEndpoint; }
