@@ -15,12 +15,10 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
     {
         private AuthenticationResult _cached;
 
+        /// <summary>The authority (sign-in service address) is not contacted.</summary>
         public AuthenticationContext(string authority)
         {
-            Authority = authority;
         }
-
-        public string Authority { get; private set; }
 
         /// <summary>
         /// Always signs in again; Auto hands back the earlier sign-in of this context when there is one.
@@ -39,21 +37,22 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
 
     public class AuthenticationResult
     {
+        private readonly string _accessTokenType;
+        private readonly string _accessToken;
+
         public AuthenticationResult(string accessTokenType, string accessToken, UserInfo userInfo)
         {
-            AccessTokenType = accessTokenType;
-            AccessToken = accessToken;
+            _accessTokenType = accessTokenType;
+            _accessToken = accessToken;
             UserInfo = userInfo;
         }
 
-        public string AccessTokenType { get; private set; }
-        public string AccessToken { get; private set; }
         public UserInfo UserInfo { get; private set; }
 
         /// <summary>The value of an HTTP Authorization header, e.g. "Bearer abc".</summary>
         public string CreateAuthorizationHeader()
         {
-            return AccessTokenType + " " + AccessToken;
+            return _accessTokenType + " " + _accessToken;
         }
     }
 
