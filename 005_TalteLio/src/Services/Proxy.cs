@@ -280,9 +280,7 @@ namespace TalteLio.Services
 
         public bool DeleteRule(Guid ruleId)
         {
-            // This builds its URL on the TestEndPoint route with the rule id in the path, so the
-            // outcome depends on how that route treats the id.
-            string request = String.Format("{0}/api/TestEndPoint/{1}", webApiSite, ruleId);
+            string request = String.Format("{0}/api/Rules/{1}", webApiSite, ruleId);
             var response = DoDelete(request);
             var success = response;
             return success;

@@ -7,8 +7,6 @@ namespace TalteLio.Domain.Model
     {
         private string _name;
 
-        public int EntityFormatId { get; set; }
-
         public string Name { get { return _name; } set { _name = value; NotifyPropertyChanged("Name"); } }
 
         public override string ToString() { return Name; }
