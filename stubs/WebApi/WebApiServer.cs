@@ -205,7 +205,7 @@ namespace TalteLio.WebApi
             bool one = query.AllKeys.Any(k => k != null && resource.One.ContainsKey(k));
             var found = _store[route].Where(o => (one ? resource.One : resource.Filter).All(f => string.IsNullOrEmpty(query[f.Key]) || f.Value.Any(p => Same(o.SelectToken(p), query[f.Key]))));
             if (one)
-                return found.FirstOrDefault()?.DeepClone() ?? throw new HttpError(404, route + " holds none matching " + query);
+                return found.FirstOrDefault()?.DeepClone() ?? throw new HttpError(404, route + " holds none matching " + string.Join("&", query.AllKeys.Select(k => k + "=" + query[k])));
             return new JArray(found.Select(o => o.DeepClone()));
         }
 
