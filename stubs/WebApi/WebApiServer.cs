@@ -66,7 +66,7 @@ namespace TalteLio.WebApi
                 Children = new[] { new[] { "Properties", "TestEndpointPropertyId" } }
             },
             ["Images"] = new Resource("ImageId", "imageId") { Filter = { ["contextId"] = new[] { "ContextId" } } },
-            ["Users"] = new Resource("UserId", "userId"),
+            ["Users"] = new Resource("Id", "userId"),
             ["DbVendors"] = new Resource("DbVendorId") { One = { ["vendorName"] = new[] { "Name" } } },
             ["DbVendorDataTypes"] = new Resource("Id"),
             ["PublishEntity"] = new Resource("PublishedEntityId") { VersionOf = "EntityId", Filter = { ["entityId"] = new[] { "EntityId" } } },
@@ -83,7 +83,7 @@ namespace TalteLio.WebApi
             new[] { "Rule", "RuleId", "RuleId" }, new[] { "Requirement", "RequirementId", "RequirementId" },
             new[] { "Image", "ImageId", "ImageId" }, new[] { "DocumentType", "DocumentTypeId", "DocumentTypeId" },
             new[] { "Entity", "EntityId", "EntityId" }, new[] { "MappingDocument", "MappingDocumentId", "MappingDocumentId" },
-            new[] { "UpdatedBy", "UpdatedById", "UserId" },
+            new[] { "UpdatedBy", "UpdatedById", "Id" },
         };
 
         const string SystemUserId = "bbbbbbbb-bbbb-bbbb-bbbb-bbbbbbbbbbbb";
@@ -246,7 +246,7 @@ namespace TalteLio.WebApi
             var user = Find("Users", Empty(item["UpdatedById"]) ? null : item["UpdatedById"].ToString()) ?? Find("Users", SystemUserId);
             if (user != null)
             {
-                item["UpdatedById"] = user["UserId"].DeepClone();
+                item["UpdatedById"] = user["Id"].DeepClone();
                 item["UpdatedBy"] = user.DeepClone();
             }
 

@@ -13,6 +13,7 @@ namespace TalteLio.Domain.Model
         private string _description;
         private string _unitOfMeasurement;
         private bool _isUserDefinedType = false;
+        private bool _isIncludedByDefault = false;
         private Context _context;
         private Guid _contextId;
 
@@ -23,6 +24,8 @@ namespace TalteLio.Domain.Model
         public string Description { get { return _description; } set { _description = value; NotifyPropertyChanged("Description"); } }
         public string UnitOfMeasurement { get { return _unitOfMeasurement; } set { _unitOfMeasurement = value; NotifyPropertyChanged("UnitOfMeasurement"); } }
         public bool IsUserDefinedType { get { return _isUserDefinedType; } set { _isUserDefinedType = value; NotifyPropertyChanged("IsUserDefinedType"); } }
+        /// <summary>Set on the requirements a new mapping document starts with (Proxy.GetRequirementsIncludedByDefault).</summary>
+        public bool IsIncludedByDefault { get { return _isIncludedByDefault; } set { _isIncludedByDefault = value; NotifyPropertyChanged("IsIncludedByDefault"); } }
         public Guid ContextId { get { return _contextId; } set { _contextId = value; } }
         public Context Context { get { return _context; } set { _context = value; if (value != null) NotifyPropertyChanged("Context"); } }
 
