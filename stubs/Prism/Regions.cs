@@ -9,6 +9,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Markup;
 
+[assembly: System.CLSCompliant(true)]
 [assembly: XmlnsDefinition("http://www.codeplex.com/prism", "Microsoft.Practices.Prism.Regions")]
 
 namespace Microsoft.Practices.Prism.Regions

@@ -2,7 +2,7 @@ using System.Windows;
 
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Prism.UnityExtensions;
-using Microsoft.Practices.Unity;
+using Unity;
 using ActiproSoftware.Windows.Controls.Docking;
 using ActiproSoftware.Windows.Controls.Ribbon;
 using ActiproSoftware.Windows.Prism.Regions;
