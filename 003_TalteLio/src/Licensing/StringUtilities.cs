@@ -416,6 +416,14 @@ namespace Licensing
 		}
 
 		/// <summary>
+		/// The registry key name for text: its hashed id.
+		/// </summary>
+		internal static string GuidToRegString( string text )
+		{
+			return ToHashedId( text );
+		}
+
+		/// <summary>
 		/// Shortcut that always passes the same fixed reverse flag.
 		/// </summary>
 		internal static string ToHashedId( string text )

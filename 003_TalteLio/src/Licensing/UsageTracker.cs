@@ -18,6 +18,8 @@ namespace Licensing
         private int remainingUses;
         private int sessionCount;
         internal PostClient Store;
+        /// <summary>The record the counters are stored through; another name for Store.</summary>
+        internal PostClient Owner { get { return Store; } set { Store = value; } }
         private bool isLoaded;
         internal bool IsGracePeriod;
         internal bool IsBonusActive;
