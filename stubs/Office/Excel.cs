@@ -218,9 +218,10 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Pictures
     {
-        /// <summary>Throws FileNotFoundException when the picture file is missing.</summary>
+        /// <summary>Throws FileNotFoundException when the picture file is missing; a backslash separates folders, as in Excel.</summary>
         public Picture Insert(string Filename, object Converter = null)
         {
+            Filename = Filename.Replace('\\', Path.DirectorySeparatorChar);
             if (!File.Exists(Filename))
                 throw new FileNotFoundException("The picture file was not found.", Filename);
             return new Picture();

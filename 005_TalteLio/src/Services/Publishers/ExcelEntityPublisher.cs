@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 using TalteLio.Domain.Model;
 using TalteLio.Services.Helpers;
@@ -39,6 +40,29 @@ namespace TalteLio.Services.Publishers
             _entityAttributeTree = entityAttributeTree;
         }
 
+        /// <summary>
+        /// Writes the entity and its attributes on one sheet and saves the workbook to the file name.
+        /// </summary>
+        public override void PublishSpec()
+        {
+            Excel.Application app = new Excel.Application();
+            app.DisplayAlerts = false;
+            Excel.Workbook book = app.Workbooks.Add(Type.Missing);
+            Excel.Worksheet sheet = (Excel.Worksheet)book.Worksheets[1];
+            sheet.Name = "Entity";
+
+            WriteEntityDetails(sheet, _entity, _entityAttributeTree);
+
+            book.SaveAs(_filename);
+            book.Close(false);
+            app.Quit();
+
+            // Excel's objects are COM objects, released so Excel can exit; ReleaseComObject refuses
+            // any other object (and ReleaseObject rethrows), so only COM objects are released.
+            foreach (object obj in new object[] { sheet, book, app })
+                if (Marshal.IsComObject(obj))
+                    ReleaseObject(obj);
+        }
 
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 using TalteLio.Domain.Model;
 
@@ -38,6 +39,44 @@ namespace TalteLio.Services.Publishers
         //=========
         //== API ==
         //=========
+
+        /// <summary>
+        /// Writes the summary, mapping, rule and requirement sheets and saves the workbook to the
+        /// file name.
+        /// </summary>
+        public override void PublishSpec()
+        {
+            Application app = new Application();
+            app.DisplayAlerts = false;
+            Workbook book = app.Workbooks.Add(Type.Missing);
+
+            Worksheet summary = (Worksheet)book.Worksheets[1];
+            summary.Name = "Summary";
+            WriteMappingDocSummary(summary, _mappingDocument);
+
+            Worksheet mappings = (Worksheet)book.Worksheets.Add(Type.Missing, summary);
+            mappings.Name = "Mappings";
+            WriteMappingDetails(mappings, _mappingDocument.Mappings.ToList());
+
+            // The rules the mappings use, each once; a mapping may have none.
+            Worksheet rules = (Worksheet)book.Worksheets.Add(Type.Missing, mappings);
+            rules.Name = "Rules";
+            WriteRuleDetails(rules, _mappingDocument.Mappings.Select(m => m.Rule).Where(r => r != null).Distinct().ToList());
+
+            Worksheet requirements = (Worksheet)book.Worksheets.Add(Type.Missing, rules);
+            requirements.Name = "Requirements";
+            WriteNonFunctionalRequirements(requirements, _mappingDocument.Requirements.ToList());
+
+            book.SaveAs(_filename);
+            book.Close(false);
+            app.Quit();
+
+            // Excel's objects are COM objects, released so Excel can exit; ReleaseComObject refuses
+            // any other object (and ReleaseObject rethrows), so only COM objects are released.
+            foreach (object obj in new object[] { requirements, rules, mappings, summary, book, app })
+                if (Marshal.IsComObject(obj))
+                    ReleaseObject(obj);
+        }
 
         /************************************************************************************************************/
         /// <summary>

@@ -102,7 +102,8 @@ namespace TalteLio.Services.Publishers
             else
             {
                 // We are running on the desktop
-                imageFilename = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\Images\\LogoIconWithLabel.jpg";
+                // (Path.Combine: off Windows, System.Drawing's native loader reads no backslash as a separator)
+                imageFilename = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "LogoIconWithLabel.jpg");
             }
 
             DocPicture pic = firstParagraphOfHeader.AppendPicture(System.Drawing.Image.FromFile(imageFilename));
