@@ -124,11 +124,13 @@ namespace TalteLio.Tests
             var entity = NewEntity("BankPayment", "Payer", "Amount", "Reference");
             string file = Path.Combine(_folder, "entity.docx");
 
-            new WordEntityPublisher(file, entity, entity.Attributes.ToList(), History("1.0", "1.1")).PublishSpec("Microsoft Word (2007+)");
+            var history = History("1.0", "1.1");
+            history.Add(new PublishedEntity { VersionDescription = "Draft entry" }); // as PublishEntityViewModel.Draft
+            new WordEntityPublisher(file, entity, entity.Attributes.ToList(), history).PublishSpec("Microsoft Word (2007+)");
 
             string text = DocxText(file);
             Assert.Contains("Payments: BankPayment", text);
-            Assert.All(new[] { "Payer", "Amount", "Reference", "12,2", "1-35", "1.0", "Release 1.1", "Ann Author" }, s => Assert.Contains(s, text));
+            Assert.All(new[] { "Payer", "Amount", "Reference", "12,2", "1-35", "1.0", "Release 1.1", "Draft entry", "Ann Author" }, s => Assert.Contains(s, text));
         }
 
         [Fact]
@@ -137,11 +139,13 @@ namespace TalteLio.Tests
             var document = NewMappingDocument();
             string file = Path.Combine(_folder, "mapping.docx");
 
+            var history = History("0.9");
+            history.Add(new PublishedDocument { VersionDescription = "DRAFT" }); // as PublishViewModel.Draft
             new WordMappingDocPublisher(file, document, document.SourceEntity.Attributes.ToList(), document.DestinationEntity.Attributes.ToList(),
-                History("0.9", "DRAFT"), null).PublishSpec("Word (2007+)");
+                history, null).PublishSpec("Word (2007+)");
 
             string text = DocxText(file);
-            Assert.All(new[] { "Payments: BankToLedger", "Release 0.9", "Source Entity: BankPayment", "Destination Entity: LedgerEntry", "Payer",
+            Assert.All(new[] { "Payments: BankToLedger", "Release 0.9", "DRAFT", "Source Entity: BankPayment", "Destination Entity: LedgerEntry", "Payer",
                 "Memo", "Round(2)", "Upper(Reference)", "/Value", "Round rule", "Copy details", "Latency", "Throughput target", "msg/s" },
                 s => Assert.Contains(s, text));
         }
