@@ -477,6 +477,17 @@ namespace TalteLio.ModuleMain.ViewModels
             return true;
         }
 
+        /// <summary>
+        /// Opens the entity an entity-typed attribute refers to in a tab of its own.
+        /// </summary>
+        private void EntityDoubleClick()
+        {
+            if (this.SelectedEntityAttribute != null && this.SelectedEntityAttribute.EntityType != null)
+            {
+                _eventAggregator.GetEvent<MainModule.DisplayEntityAttributesEvent>().Publish(this.SelectedEntityAttribute.EntityType.EntityId);
+            }
+        }
+
         #endregion
 
         /// <summary>
@@ -640,7 +651,7 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 // Exact, case-sensitive match on the format name; Length and Min/Max length are
                 // shown in turn, never together.
-                if (this.SelectedEntity.EntityFormat.Name == "Fixed position")
+                if (this.SelectedEntity.EntityFormat.Name == EntityFormatType.FixedWidthText)
                 {
                     return Visibility.Hidden;
                 }
@@ -653,7 +664,7 @@ namespace TalteLio.ModuleMain.ViewModels
         {
             get
             {
-                if (this.SelectedEntity.EntityFormat.Name == "Fixed position")
+                if (this.SelectedEntity.EntityFormat.Name == EntityFormatType.FixedWidthText)
                 {
                     return Visibility.Visible;
                 }
@@ -666,8 +677,8 @@ namespace TalteLio.ModuleMain.ViewModels
         {
             get
             {
-                // Direction is hidden only for the "Csv" format.
-                if (this.SelectedEntity.EntityFormat.Name == "Csv")
+                // Direction is hidden only for the delimited-text format.
+                if (this.SelectedEntity.EntityFormat.Name == EntityFormatType.DelimitedText)
                 {
                     return Visibility.Hidden;
                 }

@@ -274,7 +274,7 @@ namespace TalteLio.ModuleMain.ViewModels
             Entity dbEntity = new Entity();
             dbEntity.Name = SelectedDbObject.Name;
             dbEntity.Description = "Imported from " + SelectedConnection.DbAlias;
-            dbEntity.EntityFormat = _domainProxy.GetEntityFormat("6");
+            dbEntity.EntityFormat = _domainProxy.GetEntityFormat(EntityFormatType.DbObject);
             
             try
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
 using ActiproSoftware.Windows.Controls.Docking;
@@ -42,6 +43,22 @@ namespace TalteLio.ModuleMain.ViewModels
             Initialise(mappingDocumentId);
         }
 
+        /// <summary>
+        /// Loads the document and the images of its context, selecting the document's own
+        /// screenshot; also used by Save, Cancel and Remove to redraw from the stored values.
+        /// </summary>
+        private void Initialise(Guid mappingDocumentId)
+        {
+            MappingDocument = _domainProxy.GetMappingDocument(mappingDocumentId);
+            Title = _mappingDocument.Name + " - Screenshot";
+            _deletedImages = new List<Image>();
+
+            RefreshImages("");
+            SelectedImage = SelectableImages.FirstOrDefault(x => x.ImageId == _mappingDocument.ImageId);
+
+            _eventAggregator.GetEvent<StatusChangedEvent>().Publish("Select a screenshot for the mapping document.");
+        }
+
         #endregion
         #region Properties
 
@@ -80,7 +97,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 _mappingDocument = value;
                 if (_mappingDocument != null)
                 {
-                    NotifyPropertyChanged("ImagesList");
+                    NotifyPropertyChanged("MappingDocument");
                 }
             }
         }
@@ -106,6 +123,7 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 _selectedImage = value;
                 NotifyPropertyChanged("SelectedImage");
+                RemoveCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -193,6 +211,28 @@ namespace TalteLio.ModuleMain.ViewModels
         private bool CanAddImage()
         {
             return true;
+        }
+
+        /// <summary>
+        /// Reads a picture file into a new image of the document's context and selects it; Save
+        /// stores it. It gets its id here, because Save copies the selection's id into the
+        /// document before the image is stored.
+        /// </summary>
+        private void AddImage()
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Images|*.png;*.jpg;*.jpeg;*.gif;*.bmp" };
+            if (dialog.ShowDialog() == true)
+            {
+                var image = new Image
+                {
+                    ImageId = Guid.NewGuid(),
+                    ContextId = _mappingDocument.ContextId,
+                    Name = System.IO.Path.GetFileName(dialog.FileName),
+                    Data = System.IO.File.ReadAllBytes(dialog.FileName)
+                };
+                SelectableImages.Add(image);
+                SelectedImage = image;
+            }
         }
 
         private bool CanRemoveImage()

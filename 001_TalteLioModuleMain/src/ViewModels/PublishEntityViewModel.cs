@@ -467,8 +467,10 @@ namespace TalteLio.ModuleMain.ViewModels
                     var attributes = _domainProxy.GetEntityAttributesTree(PublishEntity.EntityId);
                     // The history is read after the save, so this read sees whatever the save
                     // stored. The working object is replaced with the one the proxy returned,
-                    // which is then used for the document type and file name below.
-                    _publishEntity = _domainProxy.SavePublishVersion(_publishEntity);
+                    // which is then used for the document type and file name below and is the
+                    // one the view and the commands follow from now on.
+                    PublishEntity = _domainProxy.SavePublishVersion(_publishEntity);
+                    _publishEntity.PropertyChanged += PublishEntity_PropertyChanged;
                     var history = _domainProxy.GetPublishedEntityHistory(PublishEntity.EntityId);
                     PublishedEntityHistory = new ObservableCollection<IPublishedItem>(history);
                     // Only Excel and Word are written here. For other types the version is still
@@ -527,6 +529,24 @@ namespace TalteLio.ModuleMain.ViewModels
             return SelectedEntity != null;
         }
         /// <summary>
+        /// Asks where to write the document, with the extension of the selected document type.
+        /// </summary>
+        public void SelectFilename()
+        {
+            var extension = PublishEntity.DocumentType.FilenameExtension;
+            var dialog = new SaveFileDialog
+            {
+                FileName = SelectedEntity.Name + extension,
+                DefaultExt = extension,
+                Filter = PublishEntity.DocumentType.Name + " (*" + extension + ")|*" + extension
+            };
+            if (dialog.ShowDialog() == DialogResult.OK)
+            {
+                PublishEntity.DocumentFileName = dialog.FileName;
+                DraftCommand.RaiseCanExecuteChanged();
+            }
+        }
+        /// <summary>
         /// Gets a list of Entities filtering by parent objects or all objects depending on include child objects property.
         /// </summary>
         /// <returns></returns>
@@ -568,7 +588,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 _modelEntities = value;
                 if (_modelEntities != null)
                 {
-                    this.NotifyPropertyChanged("SelectedEntity");
+                    this.NotifyPropertyChanged("ModelEntities");
                 }
             }
         }

@@ -346,8 +346,9 @@ namespace TalteLio.ModuleMain.ViewModels
 
                     // The version is saved before the history is read, so the list handed to the
                     // publisher already holds the new version. The saved instance replaces the
-                    // field directly rather than going through the PublishDocument setter.
-                    _publishDocument = _domainProxy.SavePublishVersion(_publishDocument);
+                    // working document, and the view and the commands follow it from now on.
+                    PublishDocument = _domainProxy.SavePublishVersion(_publishDocument);
+                    _publishDocument.PropertyChanged += PublishDocument_PropertyChanged;
                     // The history is re-read from the store, then shown on screen and used for the
                     // document.
                     versions = _domainProxy.GetPublishedDocumentHistory(this.PublishDocument.MappingDocumentId);
@@ -403,6 +404,25 @@ namespace TalteLio.ModuleMain.ViewModels
             public bool CanSelectFilename()
             {
                 return this.SelectedMappingDocument != null;
+            }
+
+            /// <summary>
+            /// Asks where to write the document, with the extension of the selected document type.
+            /// </summary>
+            public void SelectFilename()
+            {
+                var extension = this.PublishDocument.DocumentType.FilenameExtension;
+                var dialog = new Microsoft.Win32.SaveFileDialog
+                {
+                    FileName = this.SelectedMappingDocument.Name + extension,
+                    DefaultExt = extension,
+                    Filter = this.PublishDocument.DocumentType.Name + " (*" + extension + ")|*" + extension
+                };
+                if (dialog.ShowDialog() == true)
+                {
+                    this.PublishDocument.DocumentFileName = dialog.FileName;
+                    this.DraftCommand.RaiseCanExecuteChanged();
+                }
             }
 
             public bool CanClose()

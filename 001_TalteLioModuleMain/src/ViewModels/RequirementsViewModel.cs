@@ -240,8 +240,8 @@ namespace TalteLio.ModuleMain.ViewModels
 
                         var resultRem = _modelRequirements.Remove(selectedRequirement);
 
-                    _eventAggregator.GetEvent<MainModule.ContextsChangedEvent>().Publish(modelName + " deleted");
-                    _eventAggregator.GetEvent<NotificationEvent>().Publish("Context(s) deleted");
+                    _eventAggregator.GetEvent<MainModule.RequirementsChangedEvent>().Publish(modelName + " deleted");
+                    _eventAggregator.GetEvent<NotificationEvent>().Publish("Requirement(s) deleted");
 
                 }
                 catch (UserException uex2)
