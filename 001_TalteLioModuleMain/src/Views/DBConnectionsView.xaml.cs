@@ -16,8 +16,7 @@ namespace TalteLio.ModuleMain.Views
     {
         public DBConnectionsView()
         {
-            // Builds the view from its markup, which holds only an empty grid, so any later setup
-            // belongs below.
+            // Builds the view from its markup, so any later setup belongs below.
             InitializeComponent();
         }
     }

@@ -16,8 +16,7 @@ namespace TalteLio.ModuleMain.Views
     {
         public DataTypeView()
         {
-            // Loads the markup, an empty grid; code touching the view's content must run after
-            // this call.
+            // Loads the markup; code touching the view's content must run after this call.
             InitializeComponent();
         }
     }

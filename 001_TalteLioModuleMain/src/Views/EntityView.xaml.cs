@@ -16,8 +16,7 @@ namespace TalteLio.ModuleMain.Views
     {
         public EntityView()
         {
-            // Loads the markup, an empty grid; code using the view's elements has to follow this
-            // call.
+            // Loads the markup; code using the view's elements has to follow this call.
             InitializeComponent();
         }
     }

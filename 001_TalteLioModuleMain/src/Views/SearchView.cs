@@ -6,7 +6,7 @@ namespace TalteLio.ModuleMain.Views
     {
         public SearchView()
         {
-            // Builds the XAML layout; the markup holds only an empty Grid.
+            // Builds the XAML layout.
             this.InitializeComponent();
         }
     }
