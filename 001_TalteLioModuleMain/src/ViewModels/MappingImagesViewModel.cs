@@ -159,8 +159,11 @@ namespace TalteLio.ModuleMain.ViewModels
                     _mappingDocument.ImageId = null;
                 }
 
-                // Now save
-                var savedImage = _domainProxy.SaveImage(SelectedImage);
+                // Now save; with no selection there is no image to store, only the detached document
+                if (SelectedImage != null)
+                {
+                    var savedImage = _domainProxy.SaveImage(SelectedImage);
+                }
                 // The image is saved first and the document second, after ImageId has been set
                 // from the current selection.
                 var result = _domainProxy.SaveMappingDocument(_mappingDocument);
