@@ -11,7 +11,7 @@ namespace TalteLio.ModuleMain.Views
 	{
 		public HistoryView()
 		{
-			// Loads the markup; it defines only an empty Grid with no named elements.
+			// Loads the markup: the entity and mapping document choices and the history grid.
 			InitializeComponent();
 		}
 	}

@@ -13,8 +13,7 @@ namespace TalteLio.ModuleMain.Views
 		/// </summary>
 		public ImportSchemaView()
 		{
-			// btnImport and btnClose stay null before this call; the markup puts nothing in the
-			// top row.
+			// btnImport and btnClose stay null before this call.
 			InitializeComponent();
 		}
 	}

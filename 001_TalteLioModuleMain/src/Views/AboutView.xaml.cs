@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace TalteLio.ModuleMain.Views
+{
+    /// <summary>
+    /// Interaction logic for AboutView.xaml
+    /// </summary>
+    public partial class AboutView : UserControl
+    {
+        public AboutView()
+        {
+            InitializeComponent();
+        }
+    }
+}
