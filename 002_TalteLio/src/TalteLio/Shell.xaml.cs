@@ -8,7 +8,6 @@ using System;
 using TalteLio.Domain.Model;
 using Microsoft.Practices.Prism.Events;
 using TalteLio.Infrastructure;
-using TalteLio.Extensions;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using System.Windows.Threading;
 using TalteLio.ModuleMain;
