@@ -52,6 +52,7 @@ namespace TalteLio.Tests
             Assert.Contains(customer, roots);
             Assert.DoesNotContain(address, roots);
             Assert.Contains(address, _proxy.GetEntities());
+            Assert.Contains(address, _proxy.GetEntityTypes());
 
             var tree = _proxy.GetEntityAttributesTree(customer.EntityId);
             Assert.Equal(new[] { "Name", "Home", "Street", "Zip" }, tree.Select(a => a.Name));
