@@ -50,7 +50,7 @@ namespace TalteLio.WebApi
                 Children = new[] { new[] { "Attributes", "AttributeId" }, new[] { "SampleEntities", "SampleEntityId" } }
             },
             // Proxy asks for a format by "name", and the import screen passes the format's number.
-            ["EntityFormats"] = new Resource("EntityFormatId") { One = { ["name"] = new[] { "Name", "EntityFormatId" } } },
+            ["EntityFormats"] = new Resource("EntityFormatId") { One = { ["name"] = new[] { "Name" } } },
             ["MappingDocuments"] = new Resource("MappingDocumentId", "mappingDocumentId")
             {
                 Children = new[] { new[] { "Mappings", "MappingId" }, new[] { "Requirements", null } }
