@@ -3,11 +3,6 @@ namespace EmbeddedAssemblies
 {
     internal class ByteStorage
     {
-        internal ByteStorage(string key)
-        {
-            Key = key;
-        }
-
         internal string Key { get; private set; }
 
         /// <summary>Forgets the key; reads after this give null.</summary>

@@ -8,18 +8,20 @@ namespace CryptoKeys
 {
     internal static class CipherHelper
     {
-        /// <summary>data to the public exponent, modulo the key's modulus.</summary>
+        /// <summary>data to the private exponent (the MAC is made with the private key); a blob
+        /// without the private part throws.</summary>
         internal static byte[] Encrypt(byte[] data, byte[] keyBlob)
-        {
-            RSAParameters key = Import(keyBlob, false);
-            return Transform(data, key.Exponent, key.Modulus);
-        }
-
-        /// <summary>data to the private exponent; a blob without the private part throws.</summary>
-        internal static byte[] Decrypt(byte[] data, byte[] keyBlob)
         {
             RSAParameters key = Import(keyBlob, true);
             return Transform(data, key.D, key.Modulus);
+        }
+
+        /// <summary>data to the public exponent, modulo the key's modulus (the MAC is checked with the
+        /// public key).</summary>
+        internal static byte[] Decrypt(byte[] data, byte[] keyBlob)
+        {
+            RSAParameters key = Import(keyBlob, false);
+            return Transform(data, key.Exponent, key.Modulus);
         }
 
         private static RSAParameters Import(byte[] keyBlob, bool includePrivate)

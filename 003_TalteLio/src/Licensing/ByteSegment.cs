@@ -97,10 +97,5 @@ namespace Licensing
             BigInteger rest = BigInteger.Remainder(number, modulus);
             return rest.Sign < 0 ? rest + modulus : rest;
         }
-
-        public override string ToString()
-        {
-            return value.ToString();
-        }
     }
 }

@@ -39,27 +39,12 @@ namespace Licensing
         }
 
         /// <summary>
-        /// Reads, after the leading byte that DecryptStream tests, seven length-prefixed blocks as
-        /// BinaryRecord.WriteBlock writes them: modulus, private exponent, the two primes, their
-        /// exponents and the coefficient.
+        /// The private key with its prime factors; its record layout (offsets, signs) is in the
+        /// hidden table, which is not shipped, so it cannot be read.
         /// </summary>
         internal static new AlternateDecryptorFactory Parse(byte[] data)
         {
-            int offset = 1;
-            ByteSegment[] parts = new ByteSegment[7];
-            try
-            {
-                for (int i = 0; i < parts.Length; i++)
-                {
-                    parts[i] = new ByteSegment(1, ReadBlock(data, ref offset));
-                }
-                return new AlternateDecryptorFactory(parts[0], parts[1], parts[2], parts[3], parts[4], parts[5], parts[6]);
-            }
-            catch (Exception ex)
-            {
-                ErrorReporter.LogParseFailure(ex, data, offset, parts);
-                throw;
-            }
+            throw new InvalidOperationException("The private key layout is not available: its table is not shipped.");
         }
     }
 }

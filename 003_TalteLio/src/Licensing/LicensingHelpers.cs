@@ -92,7 +92,7 @@ namespace Licensing
         /// <summary>The keyed hash of data under key.</summary>
         internal static byte[] Hash(byte[] key, byte[] data)
         {
-            using (HMACSHA1 hmac = new HMACSHA1(key ?? new byte[0]))
+            using (HMACSHA1 hmac = new HMACSHA1(key))
             {
                 return hmac.ComputeHash(data);
             }
@@ -148,8 +148,8 @@ namespace Licensing
     /// <summary>An error the licence server reported: its reply starts with the marker.</summary>
     internal class ReportedException : Exception
     {
-        // The licence server is not in the source; this is the marker this build expects.
-        internal static string backEndErrorMessageMarker = "ERROR:";
+        // The licence server is not in the source, so its marker is not known: a reply is refused.
+        internal static string backEndErrorMessageMarker;
 
         internal ReportedException(string message) : base(message)
         {

@@ -208,7 +208,6 @@ namespace App
         private void OnFirstTimer(object sender, EventArgs e)
         {
             StopFirstTimer();
-            Status = AccessFlags.None;
             IsCachedValueFlush();
         }
 

@@ -1,5 +1,6 @@
-// The flag and kind types of AssemblyDescriptor. Their numbers come from the hidden number table
-// (ConstantPool), which is not shipped; only the members the code names are declared here.
+// The flag and kind types of AssemblyDescriptor, with only the members the code names. Their real
+// numbers are in the hidden number table (ConstantPool), which is not shipped: the numbers written
+// here are placeholders that keep the members distinct, not the table's values.
 using System;
 
 namespace App
