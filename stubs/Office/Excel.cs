@@ -1,7 +1,6 @@
 // Stand-in for Microsoft.Office.Interop.Excel: Excel is a host program reached by COM automation,
 // which this machine does not have. This is a plain in-process stand-in with only the members the
-// Excel publishers call or plainly need (workbook, sheets, cells, ranges, pictures, SaveAs, Close,
-// Quit). It keeps what is written into cells; formatting is accepted and dropped. SaveAs writes
+// Excel publishers call (workbook, sheets, cells, ranges, pictures, SaveAs, Close, Quit). It keeps what is written into cells; formatting is accepted and dropped. SaveAs writes
 // the workbook as text: for each sheet a line "[name]", then its used rows, cells separated by tabs
 // (a backslash, tab or line break inside a value is written as \\, \t or \n), then an empty line.
 // Its objects are plain .NET objects, not COM objects: Marshal.ReleaseComObject refuses them.
@@ -17,13 +16,10 @@ namespace Microsoft.Office.Interop.Excel
 {
     public enum XlHAlign { xlHAlignCenter = -4108, xlHAlignLeft = -4131 }
     public enum XlVAlign { xlVAlignCenter = -4108, xlVAlignTop = -4160 }
-    public enum XlFileFormat { xlWorkbookNormal = -4143, xlOpenXMLWorkbook = 51, xlWorkbookDefault = 51 }
-    public enum XlSaveAsAccessMode { xlNoChange = 1, xlShared = 2, xlExclusive = 3 }
 
     public class Application
     {
         public Workbooks Workbooks { get; } = new Workbooks();
-        public bool Visible { get; set; }
         public bool DisplayAlerts { get; set; }
 
         public void Quit() { }
@@ -47,12 +43,9 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Sheets Worksheets { get; }
-        public Sheets Sheets => Worksheets;
-        public object ActiveSheet { get; internal set; }
+        internal object ActiveSheet { get; set; }
 
-        public void SaveAs(object Filename = null, object FileFormat = null, object Password = null, object WriteResPassword = null,
-            object ReadOnlyRecommended = null, object CreateBackup = null, XlSaveAsAccessMode AccessMode = XlSaveAsAccessMode.xlNoChange,
-            object ConflictResolution = null, object AddToMru = null, object TextCodepage = null, object TextVisualLayout = null, object Local = null)
+        public void SaveAs(object Filename)
         {
             var text = new StringBuilder();
             foreach (Worksheet sheet in Worksheets.List)
@@ -60,11 +53,9 @@ namespace Microsoft.Office.Interop.Excel
             File.WriteAllText((string)Filename, text.ToString(), Encoding.UTF8);
         }
 
-        /// <summary>Saves to Filename first when SaveChanges is true and a file name is given.</summary>
-        public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
+        /// <summary>Closes without saving (what is kept was saved by SaveAs).</summary>
+        public void Close(object SaveChanges)
         {
-            if (SaveChanges is bool save && save && Filename is string)
-                SaveAs(Filename);
         }
     }
 
@@ -75,8 +66,6 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly List<Worksheet> List = new List<Worksheet>();
 
         internal Sheets(Workbook book) { _book = book; }
-
-        public int Count => List.Count;
 
         /// <summary>A sheet by 1-based position or by name.</summary>
         public object this[object Index] => Index is string name ? List.First(s => s.Name == name) : List[Convert.ToInt32(Index) - 1];
@@ -111,9 +100,6 @@ namespace Microsoft.Office.Interop.Excel
         public Range Cells { get; }
         /// <summary>Range[cell1, cell2] as get_Range.</summary>
         public RangeAccessor Range { get; }
-
-        public void Select(object Replace = null) { _book.ActiveSheet = this; }
-        public void Activate() { _book.ActiveSheet = this; }
 
         /// <summary>The range from Cell1 to Cell2 (or Cell1 alone); each is an address such as "B4" or a cell Range.</summary>
         public Range get_Range(object Cell1, object Cell2 = null)

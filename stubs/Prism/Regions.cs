@@ -7,10 +7,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
-using System.Windows.Markup;
 
-[assembly: System.CLSCompliant(true)]
-[assembly: XmlnsDefinition("http://www.codeplex.com/prism", "Microsoft.Practices.Prism.Regions")]
 
 namespace Microsoft.Practices.Prism.Regions
 {

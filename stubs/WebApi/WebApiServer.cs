@@ -49,7 +49,7 @@ namespace TalteLio.WebApi
                 Filter = { ["isRootOnly"] = new[] { "IsRootType" } },
                 Children = new[] { new[] { "Attributes", "AttributeId" }, new[] { "SampleEntities", "SampleEntityId" } }
             },
-            // Proxy asks for a format by "name", and the import screen passes the format's number.
+            // Proxy asks for a format by "name".
             ["EntityFormats"] = new Resource("EntityFormatId") { One = { ["name"] = new[] { "Name" } } },
             ["MappingDocuments"] = new Resource("MappingDocumentId", "mappingDocumentId")
             {
@@ -173,7 +173,7 @@ namespace TalteLio.WebApi
         {
             switch (verb + " " + route.ToLowerInvariant())
             {
-                case "GET entitytypes": return new JArray(_store["Entities"].Select(o => o.DeepClone()));
+                case "GET entitytypes": return new JArray(_store["Entities"].Where(o => o["IsRootType"]?.Value<bool>() != true).Select(o => o.DeepClone()));
                 case "GET attributes": return new JArray(AttributeTree(query["entityId"], query["parentHierarchy"], new List<string>()));
                 case "GET mappings": return Mappings(query["mappingDocumentId"], query["destinationEntityIdIfNewDoc"]);
                 case "GET publisheditems": return Get(query["entityId"] != null ? "PublishEntity" : "PublishDocument", null, query);

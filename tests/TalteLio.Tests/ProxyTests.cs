@@ -53,6 +53,7 @@ namespace TalteLio.Tests
             Assert.DoesNotContain(address, roots);
             Assert.Contains(address, _proxy.GetEntities());
             Assert.Contains(address, _proxy.GetEntityTypes());
+            Assert.DoesNotContain(customer, _proxy.GetEntityTypes());
 
             var tree = _proxy.GetEntityAttributesTree(customer.EntityId);
             Assert.Equal(new[] { "Name", "Home", "Street", "Zip" }, tree.Select(a => a.Name));

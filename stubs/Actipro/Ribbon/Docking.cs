@@ -14,7 +14,6 @@ using ActiproSoftware.Windows.Controls.Docking;
 using ActiproSoftware.Windows.Input;
 using Microsoft.Practices.Prism.Regions;
 
-[assembly: CLSCompliant(true)]
 [assembly: XmlnsDefinition("http://schemas.actiprosoftware.com/winfx/xaml/docking", "ActiproSoftware.Windows.Controls.Docking")]
 
 namespace ActiproSoftware.Windows

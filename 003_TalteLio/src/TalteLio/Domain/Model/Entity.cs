@@ -58,6 +58,8 @@ namespace TalteLio.Domain.Model
         public override bool Equals(object obj)
         {
             if (obj == null || GetType() != obj.GetType()) return false;
+            // Entities not saved yet have no id: each is only itself.
+            if (EntityId == Guid.Empty) return ReferenceEquals(this, obj);
             return EntityId == ((Entity)obj).EntityId;
         }
     }
