@@ -475,8 +475,7 @@ namespace TalteLio.ModuleMain.ViewModels
         /// </summary>
         public bool IsTrustedConnectionAvailable
         {
-            // With no selection this is true. With a selection it is true only for
-            // MicrosoftSqlServer.
+            // With no selection this is true. With a selection it is true only for SQL Server.
             get { return (this.SelectedConnection != null ? this.SelectedConnection.Vendor == DBVendor.SQLServer : true); }
         }
 

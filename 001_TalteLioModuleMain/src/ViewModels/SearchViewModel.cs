@@ -159,8 +159,15 @@ namespace TalteLio.ModuleMain.ViewModels
             searchRequest = new SearchRequest()
             {
                 SearchQuery = SearchString,
+                ContextId = SelectedContextFilter?.ContextId,
+                DoMatchWholeWordOnly = DoMatchWholeWordOnly,
+                DoMatchCase = DoMatchCase,
+                DoSearchAllProperties = DoSearchAllProperties,
                 DoIncludeEntities = DoIncludeEntities,
-                DoIncludeAttributes = DoIncludeAttributes
+                DoIncludeAttributes = DoIncludeAttributes,
+                DoIncludeRules = DoIncludeRules,
+                DoIncludeRequirements = DoIncludeRequirements,
+                DoIncludeMappingDocuments = DoIncludeMappingDocuments
             };
 
             // The proxy must return a list, even an empty one, because a null makes the
