@@ -14,6 +14,7 @@ namespace TalteLio
         /// <param name="e">Arguments associated with Startup event.</param>
         protected override void OnStartup(StartupEventArgs e)
         {
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             // Apply saved theme settings
             ThemeManager.AreNativeThemesEnabled = Settings.Default.AreNativeThemesEnabled;
             // Theme settings are applied before the bootstrapper creates any window, so the shell

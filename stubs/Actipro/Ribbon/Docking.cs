@@ -113,7 +113,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 namespace ActiproSoftware.Windows.Prism.Regions
 {
     /// <summary>Shows a region's items in a dock site: each item added gets a docking window whose
-    /// content and data context are the item (a DataTemplate for the item's type draws it), titled
+    /// data context is the item and whose content is its own ContentControl holding the item (a
+    /// DataTemplate for the item's type draws it, one view per window), titled
     /// from the item's Title and ImageSource. An IDockingWindowItem chooses the window's kind and is
     /// handed its window. Activating an item selects its window; closing the window removes the
     /// item from the region.</summary>
@@ -133,7 +134,7 @@ namespace ActiproSoftware.Windows.Prism.Regions
                 {
                     foreach (object item in e.NewItems)
                     {
-                        var window = new DockingWindow { Content = item, DataContext = item };
+                        var window = new DockingWindow { Content = new ContentControl { Content = item }, DataContext = item };
                         window.SetBinding(DockingWindow.TitleProperty, "Title");
                         window.SetBinding(DockingWindow.ImageSourceProperty, "ImageSource");
                         var dockingItem = item as IDockingWindowItem;

@@ -17,6 +17,7 @@ namespace TalteLio.Domain.Model
         private readonly Dictionary<string, string> _propertyErrors = new Dictionary<string, string>();
         private bool _isDirty;
         private bool _isDeserializing;
+        private bool _notifyingAll;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -87,12 +88,20 @@ namespace TalteLio.Domain.Model
             return false;
         }
 
+        /// <summary>
+        /// A notice for every property (a null or empty name) is not raised again while one is
+        /// being delivered: a listener that validates on it, as a ValidatesOnDataErrors binding
+        /// does, reads an indexer that raises it again.
+        /// </summary>
         private void RaisePropertyChanged(string propertyName)
         {
             var handler = PropertyChanged;
-            if (handler != null)
+            bool all = string.IsNullOrEmpty(propertyName);
+            if (handler != null && !(all && _notifyingAll))
             {
-                handler(this, new PropertyChangedEventArgs(propertyName));
+                if (all) _notifyingAll = true;
+                try { handler(this, new PropertyChangedEventArgs(propertyName)); }
+                finally { if (all) _notifyingAll = false; }
             }
         }
 
