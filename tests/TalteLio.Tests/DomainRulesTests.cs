@@ -35,6 +35,19 @@ namespace TalteLio.Tests
         }
 
         [Fact]
+        public void AListenerThatValidatesOnEveryNoticeEndsAndIsCalled()
+        {
+            var attribute = new Attribute();
+            var notices = new List<string>();
+            attribute.PropertyChanged += (sender, e) => { notices.Add(e.PropertyName); var error = attribute["Name"]; };
+
+            attribute.Name = "Street";
+
+            Assert.Contains("Name", notices);
+            Assert.Contains(null, notices);
+        }
+
+        [Fact]
         public void MappingDocumentReportsEachMissingPartUntilItIsSet()
         {
             var document = new MappingDocument();
@@ -121,6 +134,20 @@ namespace TalteLio.Tests
             Assert.Equal(vendor, loaded.Vendor);
             Assert.Equal(new[] { "Sales", "db1", "crm", "ann", "pw" }, new[] { loaded.DbAlias, loaded.DbHost, loaded.Database, loaded.UserId, loaded.Password });
             Assert.False(loaded.IsTrustedConnection);
+        }
+
+        [Fact]
+        public void ALoginIsAskedUnlessTheConnectionIsTrusted()
+        {
+            var sql = new DbConnection { Vendor = DBVendor.SQLServer };
+            Assert.False(sql.IsUserRequired);
+            var notices = new List<string>();
+            sql.PropertyChanged += (sender, e) => notices.Add(e.PropertyName);
+            sql.IsTrustedConnection = false;
+            Assert.True(sql.IsUserRequired);
+            Assert.Contains("IsUserRequired", notices);
+
+            Assert.True(new DbConnection { Vendor = DBVendor.Oracle }.IsUserRequired);
         }
 
         [Fact]

@@ -262,9 +262,9 @@ namespace TalteLio.ModuleMain.ViewModels
                 // end of the list.
                 var removed = ModelDataTypes.Remove(saveType);
                 ModelDataTypes.Add(_domainProxy.SaveDataType(saveType));
-                // The event argument is built before publishing, so it uses the name from before
-                // the reload this event triggers.
-                _eventAggregator.GetEvent<MainModule.DataTypesChangedEvent>().Publish("The Data Type " + SelectedDataType.Name + " has been saved.");
+                // The name is taken from the type saved: the list's selection is cleared when it
+                // is removed, so SelectedDataType is null by now.
+                _eventAggregator.GetEvent<MainModule.DataTypesChangedEvent>().Publish("The Data Type " + saveType.Name + " has been saved.");
                 _eventAggregator.GetEvent<NotificationEvent>().Publish("Save Complete");
             }
             catch (UserException ex)
@@ -329,8 +329,9 @@ namespace TalteLio.ModuleMain.ViewModels
                     // unchanged.
                     var deleted = _domainProxy.DeleteDataType(SelectedDataType.DataTypeId);
 
+                    var deletedType = SelectedDataType;
                     var removed = ModelDataTypes.Remove(SelectedDataType);
-                    _eventAggregator.GetEvent<MainModule.DataTypesChangedEvent>().Publish("The Data Type " + SelectedDataType.Name + " has been deleted.");
+                    _eventAggregator.GetEvent<MainModule.DataTypesChangedEvent>().Publish("The Data Type " + deletedType.Name + " has been deleted.");
                     _eventAggregator.GetEvent<NotificationEvent>().Publish("Delete Complete");
                 }
                 catch (Exception ex)

@@ -127,8 +127,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 {
                     var attribute = new Domain.Model.Attribute();
                     attribute.Name = (string)field.Attribute("name");
-                    attribute.DataTypeId = SystemDataType.String;
-                    attribute.DataType = FindDataType((string)field.Attribute("type"));
+                    attribute.DataType = FindDataType((string)field.Attribute("type")) ?? _domainProxy.GetDataType(SystemDataType.String);
                     attribute.MinOccurs = (bool?)field.Attribute("required") == true ? 1 : 0;
                     attribute.MaxOccurs = (bool?)field.Attribute("multiValued") == true ? 0 : 1;
                     attribute.OrderNumber = ModelAttributes.Count;

@@ -390,7 +390,7 @@ namespace TalteLio.ModuleMain.ViewModels
 
             if (SelectedRequirement != null)
             {
-                if (SelectedRequirement.Context != null)
+                if (SelectedRequirement.Context == null)
                 {
                     SelectedRequirement.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Project").SingleOrDefault<Context>();
                 }

@@ -118,6 +118,7 @@ namespace TalteLio.Domain.Model
             {
                 _isTrustedConnection = value;
                 NotifyPropertyChanged("IsTrustedConnection");
+                NotifyPropertyChanged("IsUserRequired");
             }
         }
 
@@ -125,9 +126,8 @@ namespace TalteLio.Domain.Model
         {
             get
             {
-                // Reads as IsTrustedConnection == (Vendor == ORACLE): for Oracle this is true only
-                // when trusted, for other vendors only when not trusted.
-                return (IsTrustedConnection == (false || this.Vendor == DBVendor.Oracle));
+                // A login is needed unless the connection is trusted; Oracle always names a user.
+                return (IsTrustedConnection == false || this.Vendor == DBVendor.Oracle);
             }
         }
 
