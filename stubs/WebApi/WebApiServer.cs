@@ -2,7 +2,8 @@
 // Proxy uses, over HttpListener on a loopback prefix. It keeps what it is sent in memory for the
 // life of the process, as JSON objects keyed by their id properties, and starts from the
 // reference data in WebApiSeed.json (document types, entity formats, data types, contexts, rules,
-// vendors and their type names, the system user).
+// vendors and their type names, the system user). Saves are recorded as made by the user that the
+// request's token names.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -23,13 +24,15 @@ namespace TalteLio.WebApi
         /// <summary>
         /// One stored kind: its id property, the query key naming one by id, query keys that answer
         /// one object (key -> properties, any of which may match), query keys filtering the list,
-        /// child arrays whose items get an id and their parent's id on save, and for published
-        /// versions the property whose versions are counted.
+        /// child arrays whose items get an id, their parent's id and, where a third name is given,
+        /// that property numbered 1..n in the order sent, on save, for published versions the
+        /// property whose versions are counted, and whether the list is answered newest saved first.
         /// </summary>
         class Resource
         {
             public Resource(string id, string idQuery = null) { Id = id; IdQuery = idQuery; }
             public string Id, IdQuery, VersionOf;
+            public bool NewestFirst;
             public Dictionary<string, string[]> One { get; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
             public Dictionary<string, string[]> Filter { get; } = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
             public string[][] Children = new string[0][];
@@ -47,12 +50,13 @@ namespace TalteLio.WebApi
             {
                 One = { ["name"] = new[] { "Name" }, ["context"] = new[] { "Context.Name", "ContextId" } },
                 Filter = { ["isRootOnly"] = new[] { "IsRootType" } },
-                Children = new[] { new[] { "Attributes", "AttributeId" }, new[] { "SampleEntities", "SampleEntityId" } }
+                Children = new[] { new[] { "Attributes", "AttributeId", "OrderNumber" }, new[] { "SampleEntities", "SampleEntityId" } }
             },
             // Proxy asks for a format by "name".
             ["EntityFormats"] = new Resource("EntityFormatId") { One = { ["name"] = new[] { "Name" } } },
             ["MappingDocuments"] = new Resource("MappingDocumentId", "mappingDocumentId")
             {
+                NewestFirst = true,
                 Children = new[] { new[] { "Mappings", "MappingId" }, new[] { "Requirements", null } }
             },
             ["DocumentTypes"] = new Resource("DocumentTypeId"),
@@ -73,17 +77,20 @@ namespace TalteLio.WebApi
             ["PublishDocument"] = new Resource("PublishedDocumentId") { VersionOf = "MappingDocumentId", Filter = { ["mappingDocumentId"] = new[] { "MappingDocumentId" } } },
         };
 
-        /// <summary>Navigation property, the key it fills on its holder, and the key read from it.</summary>
+        /// <summary>
+        /// Navigation property, the key it fills on its holder, the key read from it, and the stored
+        /// kind that answers the key with its object on reading (null: not answered).
+        /// </summary>
         static readonly string[][] Keys =
         {
-            new[] { "Context", "ContextId", "ContextId" }, new[] { "EntityFormat", "EntityFormatId", "EntityFormatId" },
-            new[] { "DataType", "DataTypeId", "DataTypeId" }, new[] { "EntityType", "EntityTypeId", "EntityId" },
-            new[] { "SourceEntity", "SourceEntityId", "EntityId" }, new[] { "DestinationEntity", "DestinationEntityId", "EntityId" },
-            new[] { "SourceAttribute", "SourceAttributeId", "AttributeId" }, new[] { "DestinationAttribute", "DestinationAttributeId", "AttributeId" },
-            new[] { "Rule", "RuleId", "RuleId" }, new[] { "Requirement", "RequirementId", "RequirementId" },
-            new[] { "Image", "ImageId", "ImageId" }, new[] { "DocumentType", "DocumentTypeId", "DocumentTypeId" },
-            new[] { "Entity", "EntityId", "EntityId" }, new[] { "MappingDocument", "MappingDocumentId", "MappingDocumentId" },
-            new[] { "UpdatedBy", "UpdatedById", "Id" },
+            new[] { "Context", "ContextId", "ContextId", "Contexts" }, new[] { "EntityFormat", "EntityFormatId", "EntityFormatId", "EntityFormats" },
+            new[] { "DataType", "DataTypeId", "DataTypeId", "DataTypes" }, new[] { "EntityType", "EntityTypeId", "EntityId", "Entities" },
+            new[] { "SourceEntity", "SourceEntityId", "EntityId", "Entities" }, new[] { "DestinationEntity", "DestinationEntityId", "EntityId", "Entities" },
+            new[] { "SourceAttribute", "SourceAttributeId", "AttributeId", null }, new[] { "DestinationAttribute", "DestinationAttributeId", "AttributeId", null },
+            new[] { "Rule", "RuleId", "RuleId", "Rules" }, new[] { "Requirement", "RequirementId", "RequirementId", "Requirements" },
+            new[] { "Image", "ImageId", "ImageId", "Images" }, new[] { "DocumentType", "DocumentTypeId", "DocumentTypeId", "DocumentTypes" },
+            new[] { "Entity", "EntityId", "EntityId", null }, new[] { "MappingDocument", "MappingDocumentId", "MappingDocumentId", null },
+            new[] { "UpdatedBy", "UpdatedById", "Id", "Users" },
         };
 
         const string SystemUserId = "bbbbbbbb-bbbb-bbbb-bbbb-bbbbbbbbbbbb";
@@ -154,7 +161,7 @@ namespace TalteLio.WebApi
                 if (request.HasEntityBody)
                     using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
                         body = JToken.Parse(reader.ReadToEnd());
-                answer = Answer(request.HttpMethod, route, pathId, request.QueryString, body);
+                answer = Answer(request.HttpMethod, route, pathId, request.QueryString, body, request.Headers["Authorization"]);
             }
             catch (HttpError e) { status = e.Status; answer = new JObject { ["Message"] = e.Message }; }
             catch (JsonException e) { status = 400; answer = new JObject { ["Message"] = e.Message }; }
@@ -169,11 +176,11 @@ namespace TalteLio.WebApi
             catch (Exception) { response.Abort(); }
         }
 
-        JToken Answer(string verb, string route, string pathId, NameValueCollection query, JToken body)
+        JToken Answer(string verb, string route, string pathId, NameValueCollection query, JToken body, string authorization)
         {
             switch (verb + " " + route.ToLowerInvariant())
             {
-                case "GET entitytypes": return new JArray(_store["Entities"].Where(o => o["IsRootType"]?.Value<bool>() != true).Select(o => o.DeepClone()));
+                case "GET entitytypes": return new JArray(_store["Entities"].Select(o => Read(o, "Entities")));
                 case "GET attributes": return new JArray(AttributeTree(query["entityId"], query["parentHierarchy"], new List<string>()));
                 case "GET mappings": return Mappings(query["mappingDocumentId"], query["destinationEntityIdIfNewDoc"]);
                 case "GET publisheditems": return Get(query["entityId"] != null ? "PublishEntity" : "PublishDocument", null, query);
@@ -186,9 +193,17 @@ namespace TalteLio.WebApi
             {
                 case "GET": return Get(route, pathId, query);
                 case "POST":
-                    return body is JArray many ? new JArray(many.OfType<JObject>().Select(o => Save(route, o))) : Save(route, Required(body));
+                    var user = User(authorization);
+                    return body is JArray many ? new JArray(many.OfType<JObject>().Select(o => Save(route, o, user))) : Save(route, Required(body), user);
                 case "DELETE":
                     string id = pathId ?? (resource.IdQuery != null ? query[resource.IdQuery] : null);
+                    // A deleted image is an optional key of the mapping documents: they lose it.
+                    if (resource == Resources["Images"])
+                        foreach (var document in _store["MappingDocuments"].Where(d => Same(d["ImageId"], id)))
+                        {
+                            document["ImageId"] = null;
+                            document.Remove("Image");
+                        }
                     return new JValue(id != null && _store[route].RemoveAll(o => Same(o[resource.Id], id)) > 0);
             }
             throw new HttpError(405, verb + " is not served on /api/" + route);
@@ -201,21 +216,58 @@ namespace TalteLio.WebApi
             var resource = Resources[route];
             string id = pathId ?? (resource.IdQuery != null ? query[resource.IdQuery] : null);
             if (id != null)
-                return Find(route, id)?.DeepClone() ?? throw new HttpError(404, route + " holds no " + id);
+                return Read(Find(route, id) ?? throw new HttpError(404, route + " holds no " + id), route);
             bool one = query.AllKeys.Any(k => k != null && resource.One.ContainsKey(k));
-            var found = _store[route].Where(o => (one ? resource.One : resource.Filter).All(f => string.IsNullOrEmpty(query[f.Key]) || f.Value.Any(p => Same(o.SelectToken(p), query[f.Key]))));
+            var found = _store[route].Select(o => Read(o, route)).Where(o => (one ? resource.One : resource.Filter).All(f => string.IsNullOrEmpty(query[f.Key]) || f.Value.Any(p => Same(o.SelectToken(p), query[f.Key]))));
             if (one)
-                return found.FirstOrDefault()?.DeepClone() ?? throw new HttpError(404, route + " holds none matching " + string.Join("&", query.AllKeys.Select(k => k + "=" + query[k])));
-            return new JArray(found.Select(o => o.DeepClone()));
+                return found.FirstOrDefault() ?? throw new HttpError(404, route + " holds none matching " + string.Join("&", query.AllKeys.Select(k => k + "=" + query[k])));
+            return new JArray(found);
         }
 
         JObject Find(string route, string id) => id == null ? null : _store[route].FirstOrDefault(o => Same(o[Resources[route].Id], id));
 
         /// <summary>
-        /// Stores the object sent, replacing the one with its id; a new object (no id) gets one, and
-        /// a published version always gets a new id and the next version number of its item.
+        /// A stored object as it is answered: each reference key in it is answered with the object
+        /// it names as now stored, one level deep, and an entity is a root type while no other
+        /// entity's attribute is typed by it.
         /// </summary>
-        JObject Save(string route, JObject item)
+        JObject Read(JObject stored, string route = null)
+        {
+            var item = (JObject)stored.DeepClone();
+            foreach (var o in item.DescendantsAndSelf().OfType<JObject>().ToList())
+                foreach (var key in Keys.Where(k => k[3] != null && !Empty(o[k[1]])))
+                {
+                    var named = Find(key[3], o[key[1]].ToString());
+                    if (named != null)
+                        o[key[0]] = named.DeepClone();
+                }
+            if (route == "Entities")
+                item["IsRootType"] = !_store["Entities"].Any(e => !Same(e["EntityId"], (string)item["EntityId"])
+                                         && (e["Attributes"] as JArray ?? new JArray()).Any(a => Same(a["EntityTypeId"], (string)item["EntityId"])));
+            return item;
+        }
+
+        /// <summary>
+        /// The user the request's bearer token names, added to the users on first sight (the
+        /// sign-in stand-in's token is "account|resource|client id" in base64); System without one.
+        /// </summary>
+        JObject User(string authorization)
+        {
+            if (authorization == null || !authorization.StartsWith("Bearer "))
+                return Find("Users", SystemUserId);
+            string account = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(7))).Split('|')[0];
+            var user = _store["Users"].FirstOrDefault(u => Same(u["DisplayName"], account));
+            if (user == null)
+                _store["Users"].Add(user = new JObject { ["Id"] = NewId(), ["DisplayName"] = account });
+            return user;
+        }
+
+        /// <summary>
+        /// Stores the object sent, replacing the one with its id; a new object (no id) gets one, and
+        /// a published version always gets a new id and the next version number of its item. The
+        /// user given is recorded as the one who updated it.
+        /// </summary>
+        JObject Save(string route, JObject item, JObject user)
         {
             var resource = Resources[route];
             var items = _store[route];
@@ -229,30 +281,31 @@ namespace TalteLio.WebApi
                 item[resource.Id] = NewId();
 
             foreach (var children in resource.Children)
+            {
+                int order = 0;
                 foreach (var child in (item[children[0]] as JArray ?? new JArray()).OfType<JObject>())
                 {
                     if (children[1] != null && Empty(child[children[1]]))
                         child[children[1]] = NewId();
                     child[resource.Id] = item[resource.Id].DeepClone();
+                    if (children.Length > 2)
+                        child[children[2]] = ++order;
                 }
+            }
 
-            // Keys are filled from the objects sent with them, as the stored relations need.
+            // Where an object is sent with its key, the object's id sets the key.
             foreach (var o in item.DescendantsAndSelf().OfType<JObject>().ToList())
                 foreach (var key in Keys)
-                    if (o[key[0]] is JObject navigation && Empty(o[key[1]]) && !Empty(navigation[key[2]]))
+                    if (o[key[0]] is JObject navigation && !Empty(navigation[key[2]]))
                         o[key[1]] = navigation[key[2]].DeepClone();
 
             item["LastUpdated"] = DateTime.Now;
-            var user = Find("Users", Empty(item["UpdatedById"]) ? null : item["UpdatedById"].ToString()) ?? Find("Users", SystemUserId);
-            if (user != null)
-            {
-                item["UpdatedById"] = user["Id"].DeepClone();
-                item["UpdatedBy"] = user.DeepClone();
-            }
+            item["UpdatedById"] = user["Id"].DeepClone();
 
             int at = items.FindIndex(p => Same(p[resource.Id], item[resource.Id].ToString()));
-            if (at >= 0) items[at] = item; else items.Add(item);
-            return (JObject)item.DeepClone();
+            if (at >= 0) items.RemoveAt(at);
+            items.Insert(resource.NewestFirst ? 0 : at >= 0 ? at : items.Count, item);
+            return Read(item, route);
         }
 
         /// <summary>
@@ -269,7 +322,7 @@ namespace TalteLio.WebApi
             string parent = string.IsNullOrEmpty(parentHierarchy) ? null : parentHierarchy;
             foreach (var attribute in (entity["Attributes"] as JArray ?? new JArray()).OfType<JObject>())
             {
-                var a = (JObject)attribute.DeepClone();
+                var a = Read(attribute);
                 a["ParentHierarchy"] = parent;
                 tree.Add(a);
                 if (!Empty(a["EntityTypeId"]))
@@ -286,7 +339,7 @@ namespace TalteLio.WebApi
         {
             var document = Find("MappingDocuments", mappingDocumentId);
             if (document != null && Same(document["DestinationEntityId"], destinationEntityId) && document["Mappings"] is JArray stored && stored.Count > 0)
-                return (JArray)stored.DeepClone();
+                return new JArray(stored.OfType<JObject>().Select(m => Read(m)));
             var rule = _store["Rules"].FirstOrDefault(r => Same(r["Name"], EmptyRuleName));
             int order = 0;
             return new JArray(AttributeTree(destinationEntityId, null, new List<string>()).Select(a => new JObject
@@ -332,7 +385,8 @@ namespace TalteLio.WebApi
             foreach (var c in candidates)
             {
                 var owner = c.Item4;
-                if (contextId != null && !Same(owner["ContextId"], contextId))
+                // Only kinds that carry a context (rules do not) are filtered by it.
+                if (contextId != null && owner.Property("ContextId") != null && !Same(owner["ContextId"], contextId))
                     continue;
                 var texts = allProperties ? c.Item2.Properties().Where(p => p.Value.Type == JTokenType.String).Select(p => (string)p.Value) : new[] { (string)c.Item2["Name"] };
                 if (!texts.Any(t => t != null && pattern.IsMatch(t)))
@@ -361,7 +415,7 @@ namespace TalteLio.WebApi
             var row = _store["DbVendorDataTypes"].FirstOrDefault(d => Same(d["DbVendorId"], vendor["DbVendorId"].ToString())
                           && string.Equals(Plain((string)d["VendorDataType"]), Plain(vendorDataType), StringComparison.OrdinalIgnoreCase))
                       ?? throw new HttpError(404, vendorName + " type " + vendorDataType + " maps to no data type");
-            return Find("DataTypes", row["DataTypeId"].ToString())?.DeepClone() ?? throw new HttpError(404, "No data type " + row["DataTypeId"]);
+            return Read(Find("DataTypes", row["DataTypeId"].ToString()) ?? throw new HttpError(404, "No data type " + row["DataTypeId"]));
         }
 
         static JValue NewId() => new JValue(Guid.NewGuid().ToString());

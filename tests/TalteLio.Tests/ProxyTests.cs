@@ -36,8 +36,8 @@ namespace TalteLio.Tests
         [Fact]
         public void EntitiesSaveWithAttributesAndReadBackByIdAsRootsAsATreeAndDelete()
         {
-            var address = SaveEntity("Address", false, Attr("Street", SystemDataType.String), Attr("Zip", SystemDataType.Int));
-            var customer = SaveEntity("Customer", true, Attr("Name", SystemDataType.String), Attr("Home", SystemDataType.Entity, address));
+            var address = SaveEntity("Address", true, Attr("Street", SystemDataType.String), Attr("Zip", SystemDataType.Int));
+            var customer = SaveEntity("Customer", false, Attr("Name", SystemDataType.String), Attr("Home", SystemDataType.Entity, address));
             Assert.NotEqual(Guid.Empty, customer.EntityId);
             Assert.All(customer.Attributes, a => Assert.NotEqual(Guid.Empty, a.AttributeId));
             Assert.False(customer.IsDirty);
@@ -45,6 +45,7 @@ namespace TalteLio.Tests
             var read = _proxy.GetEntity(customer.EntityId);
             Assert.Equal(new[] { "Name", "Home" }, read.Attributes.Select(a => a.Name));
             Assert.Equal(new[] { SystemDataType.String, SystemDataType.Entity }, read.Attributes.Select(a => a.DataTypeId));
+            Assert.Equal(new[] { 1, 2 }, read.Attributes.Select(a => a.OrderNumber));
             Assert.Equal(address.EntityId, read.Attributes[1].EntityTypeId);
             Assert.False(read.IsDirty);
 
@@ -53,7 +54,7 @@ namespace TalteLio.Tests
             Assert.DoesNotContain(address, roots);
             Assert.Contains(address, _proxy.GetEntities());
             Assert.Contains(address, _proxy.GetEntityTypes());
-            Assert.DoesNotContain(customer, _proxy.GetEntityTypes());
+            Assert.Contains(customer, _proxy.GetEntityTypes());
 
             var tree = _proxy.GetEntityAttributesTree(customer.EntityId);
             Assert.Equal(new[] { "Name", "Home", "Street", "Zip" }, tree.Select(a => a.Name));
@@ -88,7 +89,10 @@ namespace TalteLio.Tests
             var read = _proxy.GetMappingDocument(saved.MappingDocumentId);
             Assert.Equal(saved.Name, read.Name);
             Assert.Equal(destination.EntityId, read.DestinationEntityId);
-            Assert.Contains(_proxy.GetMappingDocuments(), d => d.MappingDocumentId == saved.MappingDocumentId);
+            var other = _proxy.SaveMappingDocument(new MappingDocument { Name = "Returns" + _tag, Context = _context, SourceEntity = source, DestinationEntity = destination });
+            Assert.Equal(other.MappingDocumentId, _proxy.GetMappingDocuments()[0].MappingDocumentId);
+            _proxy.SaveMappingDocument(read);
+            Assert.Equal(saved.MappingDocumentId, _proxy.GetMappingDocuments()[0].MappingDocumentId);
 
             var stored = _proxy.GetMappings(saved.MappingDocumentId, destination.EntityId);
             Assert.Equal(new[] { "Copy", StaticRules.EmptyRuleId }, stored.Select(m => m.Rule.Name));
@@ -97,6 +101,41 @@ namespace TalteLio.Tests
 
             Assert.True(_proxy.DeleteMappingDocument(saved.MappingDocumentId));
             Assert.DoesNotContain(_proxy.GetMappingDocuments(), d => d.MappingDocumentId == saved.MappingDocumentId);
+        }
+
+        [Fact]
+        public void AChangedReferenceIsStoredUnderItsObjectsId()
+        {
+            var first = SaveEntity("First", true, Attr("Id", SystemDataType.Int));
+            var second = SaveEntity("Second", true, Attr("Code", SystemDataType.String));
+            var document = _proxy.SaveMappingDocument(new MappingDocument { Name = "Moves" + _tag, Context = _context, SourceEntity = first, DestinationEntity = first });
+            document.SourceEntity = second;
+            document.DestinationEntity = second;
+            var read = _proxy.GetMappingDocument(_proxy.SaveMappingDocument(document).MappingDocumentId);
+            Assert.Equal(new[] { second.EntityId, second.EntityId }, new[] { read.SourceEntityId, read.DestinationEntityId });
+
+            var holder = SaveEntity("Holder", true, Attr("Part", SystemDataType.Entity, first));
+            holder.Attributes[0].EntityType = second;
+            holder.Context = _proxy.GetContext("Project");
+            var moved = _proxy.SaveEntity(holder);
+            Assert.Equal(second.EntityId, moved.Attributes[0].EntityTypeId);
+            Assert.Equal(holder.Context.ContextId, moved.ContextId);
+        }
+
+        [Fact]
+        public void EachKeyIsAnsweredWithTheObjectItNamesAsNowStoredAndSavesNameTheSignedInUser()
+        {
+            var context = _proxy.CreateContext("Keys" + _tag);
+            var added = new Attribute { Name = "Label", DataTypeId = SystemDataType.String };
+            var saved = _proxy.SaveEntity(new Entity { Name = "Keyed" + _tag, ContextId = context.ContextId, Attributes = new ObservableCollection<Attribute> { added } });
+            Assert.Equal("String", saved.Attributes[0].DataType.Name);
+
+            context.Name = "Renamed" + _tag;
+            _proxy.SaveContext(context);
+            var read = _proxy.GetEntity(saved.Name, context.Name);
+            Assert.Equal(context.Name, read.Context.Name);
+            Assert.Equal("Default", _proxy.GetDataType(SystemDataType.String).Context.Name);
+            Assert.Equal(Environment.UserDomainName + "\\" + Environment.UserName, read.UpdatedBy.DisplayName);
         }
 
         [Fact]
@@ -134,6 +173,8 @@ namespace TalteLio.Tests
             var contexts = _proxy.GetContexts();
             Assert.Contains(contexts, c => c.ContextId == created.ContextId);
             Assert.Contains(contexts, c => c.ContextId == SystemContexts.BravetorPC);
+            Assert.Contains(contexts, c => c.Name == "Project");
+            Assert.Contains(contexts, c => c.Name == "Root");
 
             Assert.True(_proxy.DeleteContext(created.ContextId));
             Assert.DoesNotContain(_proxy.GetContexts(), c => c.ContextId == created.ContextId);
@@ -165,9 +206,13 @@ namespace TalteLio.Tests
             var second = _proxy.SaveImage(new Image { Name = "Layout", Data = new byte[] { 4 }, ContextId = other.ContextId });
             Assert.Equal(new[] { first, second }, _proxy.GetImages(other.ContextId));
             Assert.Equal(new byte[] { 1, 2, 3 }, _proxy.GetImage(first.ImageId).Data);
+            var document = _proxy.SaveMappingDocument(new MappingDocument { Name = "Shots" + _tag, Context = other, ImageId = first.ImageId, Image = first });
 
             Assert.True(_proxy.DeleteImage(first));
             Assert.Equal(new[] { second }, _proxy.GetImages(other.ContextId));
+            var read = _proxy.GetMappingDocument(document.MappingDocumentId);
+            Assert.Null(read.ImageId);
+            Assert.Null(read.Image);
         }
 
         [Fact]
@@ -206,6 +251,7 @@ namespace TalteLio.Tests
             request.DoMatchWholeWordOnly = true;
             Assert.Empty(_proxy.GetSearchResults(request));
             request.DoIncludeRules = true;
+            request.ContextId = _context.ContextId;
             Assert.Equal("Rule", _proxy.GetSearchResults(request).Single().Type);
             request.DoMatchCase = true;
             request.SearchQuery = _tag.ToLowerInvariant();

@@ -147,7 +147,8 @@ namespace TalteLio.ModuleMain.ViewModels
                 // save started with, even if the re-initialise replaces _mappingDocument.
                 mappingDocumentId = _mappingDocument.MappingDocumentId;
 
-                // Set the ImageId
+                // Set the ImageId, and the Image, whose id the server takes for the key
+                _mappingDocument.Image = SelectedImage;
                 if (SelectedImage != null)
                 {
                     _mappingDocument.ImageId = SelectedImage.ImageId;
