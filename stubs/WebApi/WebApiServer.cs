@@ -200,10 +200,7 @@ namespace TalteLio.WebApi
                     // A deleted image is an optional key of the mapping documents: they lose it.
                     if (resource == Resources["Images"])
                         foreach (var document in _store["MappingDocuments"].Where(d => Same(d["ImageId"], id)))
-                        {
                             document["ImageId"] = null;
-                            document.Remove("Image");
-                        }
                     return new JValue(id != null && _store[route].RemoveAll(o => Same(o[resource.Id], id)) > 0);
             }
             throw new HttpError(405, verb + " is not served on /api/" + route);
@@ -234,14 +231,16 @@ namespace TalteLio.WebApi
         JObject Read(JObject stored, string route = null)
         {
             var item = (JObject)stored.DeepClone();
+            bool Is(string kind) => string.Equals(kind, route, StringComparison.OrdinalIgnoreCase);
             foreach (var o in item.DescendantsAndSelf().OfType<JObject>().ToList())
-                foreach (var key in Keys.Where(k => k[3] != null && !Empty(o[k[1]])))
+                // An object is not answered with itself: its own id is not read as a key.
+                foreach (var key in Keys.Where(k => k[3] != null && !Empty(o[k[1]]) && !(o == item && Is(k[3]))))
                 {
                     var named = Find(key[3], o[key[1]].ToString());
                     if (named != null)
                         o[key[0]] = named.DeepClone();
                 }
-            if (route == "Entities")
+            if (Is("Entities"))
                 item["IsRootType"] = !_store["Entities"].Any(e => !Same(e["EntityId"], (string)item["EntityId"])
                                          && (e["Attributes"] as JArray ?? new JArray()).Any(a => Same(a["EntityTypeId"], (string)item["EntityId"])));
             return item;
@@ -293,11 +292,16 @@ namespace TalteLio.WebApi
                 }
             }
 
-            // Where an object is sent with its key, the object's id sets the key.
+            // Where an object is sent with its key, the object's id sets the key; an object that
+            // reading answers from the store is kept as its key alone.
             foreach (var o in item.DescendantsAndSelf().OfType<JObject>().ToList())
                 foreach (var key in Keys)
                     if (o[key[0]] is JObject navigation && !Empty(navigation[key[2]]))
+                    {
                         o[key[1]] = navigation[key[2]].DeepClone();
+                        if (key[3] != null && Find(key[3], o[key[1]].ToString()) != null)
+                            o.Remove(key[0]);
+                    }
 
             item["LastUpdated"] = DateTime.Now;
             item["UpdatedById"] = user["Id"].DeepClone();
