@@ -24,8 +24,8 @@ namespace TalteLio.WebApi
         /// <summary>
         /// One stored kind: its id property, the query key naming one by id, query keys that answer
         /// one object (key -> properties, any of which may match), query keys filtering the list,
-        /// child arrays whose items get an id, their parent's id and, where a third name is given,
-        /// that property numbered 1..n in the order sent, on save, for published versions the
+        /// child arrays whose items get on save an id, their parent's id and (where a third name is
+        /// given) that property numbered 1..n in the order sent, for published versions the
         /// property whose versions are counted, and whether the list is answered newest saved first.
         /// </summary>
         class Resource
