@@ -225,20 +225,23 @@ namespace TalteLio.WebApi
 
         /// <summary>
         /// A stored object as it is answered: each reference key in it is answered with the object
-        /// it names as now stored, one level deep, and an entity is a root type while no other
-        /// entity's attribute is typed by it.
+        /// it names as now stored, itself answered so, except where that object is already being
+        /// answered higher up the same path (so an object is not answered with itself); an entity is
+        /// a root type while no other entity's attribute is typed by it.
         /// </summary>
-        JObject Read(JObject stored, string route = null)
+        JObject Read(JObject stored, string route = null, ISet<string> answering = null)
         {
             var item = (JObject)stored.DeepClone();
             bool Is(string kind) => string.Equals(kind, route, StringComparison.OrdinalIgnoreCase);
+            answering = new HashSet<string>(answering ?? Enumerable.Empty<string>(), StringComparer.OrdinalIgnoreCase);
+            if (route != null)
+                answering.Add(route + "/" + item[Resources[route].Id]);
             foreach (var o in item.DescendantsAndSelf().OfType<JObject>().ToList())
-                // An object is not answered with itself: its own id is not read as a key.
-                foreach (var key in Keys.Where(k => k[3] != null && !Empty(o[k[1]]) && !(o == item && Is(k[3]))))
+                foreach (var key in Keys.Where(k => k[3] != null && !Empty(o[k[1]]) && !answering.Contains(k[3] + "/" + o[k[1]])))
                 {
                     var named = Find(key[3], o[key[1]].ToString());
                     if (named != null)
-                        o[key[0]] = named.DeepClone();
+                        o[key[0]] = Read(named, key[3], answering);
                 }
             if (Is("Entities"))
                 item["IsRootType"] = !_store["Entities"].Any(e => !Same(e["EntityId"], (string)item["EntityId"])
@@ -419,7 +422,7 @@ namespace TalteLio.WebApi
             var row = _store["DbVendorDataTypes"].FirstOrDefault(d => Same(d["DbVendorId"], vendor["DbVendorId"].ToString())
                           && string.Equals(Plain((string)d["VendorDataType"]), Plain(vendorDataType), StringComparison.OrdinalIgnoreCase))
                       ?? throw new HttpError(404, vendorName + " type " + vendorDataType + " maps to no data type");
-            return Read(Find("DataTypes", row["DataTypeId"].ToString()) ?? throw new HttpError(404, "No data type " + row["DataTypeId"]));
+            return Read(Find("DataTypes", row["DataTypeId"].ToString()) ?? throw new HttpError(404, "No data type " + row["DataTypeId"]), "DataTypes");
         }
 
         static JValue NewId() => new JValue(Guid.NewGuid().ToString());

@@ -136,6 +136,15 @@ namespace TalteLio.Tests
             Assert.Equal(context.Name, read.Context.Name);
             Assert.Equal("Default", _proxy.GetDataType(SystemDataType.String).Context.Name);
             Assert.Equal(Environment.UserDomainName + "\\" + Environment.UserName, read.UpdatedBy.DisplayName);
+
+            // Keys are answered at every depth, as publishing reads them; a self-typed attribute ends.
+            read.EntityFormat = _proxy.GetEntityFormats()[0];
+            read.Attributes.Add(new Attribute { Name = "Parent", DataTypeId = SystemDataType.Entity, EntityTypeId = read.EntityId });
+            _proxy.SaveEntity(read);
+            var document = _proxy.GetMappingDocument(_proxy.SaveMappingDocument(new MappingDocument { Name = "Deep" + _tag, Context = context, SourceEntity = read, DestinationEntity = read }).MappingDocumentId);
+            Assert.Equal(context.Name, document.SourceEntity.Context.Name);
+            Assert.Equal(read.EntityFormat.Name, document.SourceEntity.EntityFormat.Name);
+            Assert.Equal(read.UpdatedBy.DisplayName, document.DestinationEntity.UpdatedBy.DisplayName);
         }
 
         [Fact]
