@@ -19,7 +19,7 @@ namespace CryptoKeys
       public override void Flush() { try { inner.Flush(); } catch (Exception ex) { ExceptionLogger.Report1(ex, this); throw; } }
       public override long Length { get { try { return inner.Length; } catch (Exception ex) { ExceptionLogger.Report1(ex, this); throw; } } }
       public override long Position { get { try { return inner.Position; } catch (Exception ex) { ExceptionLogger.Report1(ex, this); throw; } } set { try { inner.Position = value; } catch (Exception ex) { ExceptionLogger.Report2(ex, this, value); throw; } } }
-      public override int Read(byte[] buffer, int offset, int count) { int bytesRead = default(int), i = default(int); try { bytesRead = inner.Read(buffer, offset, count); for (i = NumberTable.Get(12112); i < count; i += NumberTable.Get(12116)) buffer[offset + i] = (byte)~buffer[offset + i]; return bytesRead; } catch (Exception ex) { ExceptionLogger.Report6(ex, this, buffer, offset, count, bytesRead, i); throw; } }
+      public override int Read(byte[] buffer, int offset, int count) { int bytesRead = default(int), i = default(int); try { bytesRead = inner.Read(buffer, offset, count); for (i = NumberTable.Get(12112); i < bytesRead; i += NumberTable.Get(12116)) buffer[offset + i] = (byte)~buffer[offset + i]; return bytesRead; } catch (Exception ex) { ExceptionLogger.Report6(ex, this, buffer, offset, count, bytesRead, i); throw; } }
       public override long Seek(long offset, SeekOrigin origin) { try { return inner.Seek(offset, origin); } catch (Exception ex) { ExceptionLogger.Report3(ex, this, offset, origin); throw; } }
       public override void SetLength(long value) { try { inner.SetLength(value); } catch (Exception ex) { ExceptionLogger.Report2(ex, this, value); throw; } }
       /// <summary>

@@ -20,7 +20,7 @@ namespace CryptoKeys
         /// Parameters are positional and all of one type, so callers must pass them in exactly this
         /// order. ImportPrivateBlob and ParseKeyBlob both depend on it.
         /// </summary>
-        internal RsaPrivateKeyBlob(IntegerField modulus, IntegerField privateExponent, IntegerField exponent, IntegerField prime1, IntegerField version, IntegerField exponent1, IntegerField exponent2, IntegerField coefficient)
+        internal RsaPrivateKeyBlob(IntegerField modulus, IntegerField exponent, IntegerField privateExponent, IntegerField prime1, IntegerField version, IntegerField exponent1, IntegerField exponent2, IntegerField coefficient)
             : base(NumberTable.Get(13696) != 0, modulus, exponent)
         {
             this.privateExponent = privateExponent;

@@ -66,8 +66,9 @@ namespace CryptoKeys
             data = Storage.Load();
             if (data != null)
             {
-                // A block of 32 bytes or fewer is ignored and leaves Items as it is.
-                if (data.Length > 32)
+                // The two-byte block TrySave stores for an empty Items set is ignored and leaves
+                // Items as it is.
+                if (data.Length > 2)
                 {
                     SetBytes(data);
                 }

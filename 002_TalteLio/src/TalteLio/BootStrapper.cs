@@ -57,10 +57,9 @@ namespace TalteLio
 
        
             Container.RegisterType<IAuthenticator, NativeClientAuthenticator>();
-            Container.RegisterType<IDomainProxy, Proxy>();
 
             var auth = Container.Resolve<NativeClientAuthenticator>();
-            var proxy = Container.Resolve<Proxy>();
+            var proxy = Container.Resolve<IDomainProxy>();
 
 
 
