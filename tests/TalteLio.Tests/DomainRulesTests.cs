@@ -85,6 +85,22 @@ namespace TalteLio.Tests
 
             mapping.RuleParameters = "1" + (char)30;
             Assert.StartsWith("The value in one of the parameters is empty", mapping["RuleParameters"]);
+
+            mapping.RuleParameters = ";" + (char)30 + "5";
+            Assert.Equal(";" + (char)30 + "5", mapping.RuleParameters);
+            Assert.Empty(mapping["RuleParameters"]);
+        }
+
+        [Fact]
+        public void RecordsThatAreEqualHashAlikeAndNullIsNoRecord()
+        {
+            var document = new MappingDocument { MappingDocumentId = System.Guid.NewGuid() };
+            var mappings = new HashSet<Mapping> { new Mapping { MappingDocument = document }, new Mapping { MappingDocument = document } };
+            Assert.Single(mappings);
+
+            var versions = new HashSet<PublishedDocument> { new PublishedDocument { VersionName = "v1" }, new PublishedDocument { VersionName = "v1" } };
+            Assert.Single(versions);
+            Assert.False(versions.Single().Equals(null));
         }
 
         [Fact]
@@ -165,7 +181,9 @@ namespace TalteLio.Tests
             Assert.False(login.IntegratedSecurity);
             Assert.Equal(new[] { "ann", "pw" }, new[] { login.UserID, login.Password });
 
-            var oracle = new DbConnectionStringBuilder { ConnectionString = new DbConnection { Vendor = DBVendor.Oracle, DbHost = "ora", UserId = "ann", Password = "pw" }.ConnectionString };
+            string oracleText = new DbConnection { Vendor = DBVendor.Oracle, DbHost = "ora", Database = "crm", UserId = "ann", Password = "pw" }.ConnectionString;
+            Assert.DoesNotContain("crm", oracleText);
+            var oracle = new DbConnectionStringBuilder { ConnectionString = oracleText };
             Assert.Equal(new object[] { "ora", "ann", "pw" }, new[] { oracle["Data Source"], oracle["User Id"], oracle["Password"] });
 
             var mysql = new DbConnectionStringBuilder { ConnectionString = new DbConnection { Vendor = DBVendor.MYSQL, DbHost = "my", UserId = "ann", Password = "pw" }.ConnectionString };

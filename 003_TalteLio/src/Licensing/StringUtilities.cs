@@ -106,7 +106,12 @@ namespace Licensing
 
 				try
 				{
-					bitmap = new Bitmap( stream );
+					// A Bitmap needs its stream for as long as it lives, so a copy that does
+					// not is returned and the stream can be closed.
+					using( Bitmap loaded = new Bitmap( stream ) )
+					{
+						bitmap = new Bitmap( loaded );
+					}
 				}
 				finally
 				{

@@ -286,13 +286,13 @@ namespace TalteLio.Domain.Model
                         error = ValidateNotEmpty(columnName, MinOccurs);
                         break;
                     case "MaxOccurs":
-                        error = ValidateNotEmpty(columnName, MinOccurs);
+                        error = ValidateNotEmpty(columnName, MaxOccurs);
                         break;
                     case "Precision":
-                        error = ValidateNotEmpty(columnName, MinOccurs);
+                        error = ValidateNotEmpty(columnName, Precision);
                         break;
                     case "Scale":
-                        error = ValidateNotEmpty(columnName, MinOccurs);
+                        error = ValidateNotEmpty(columnName, Scale);
                         break;
                 }
 

@@ -26,6 +26,7 @@ namespace TalteLio.Domain.Model
             foreach (var eve in e.EntityValidationErrors)
             {
                 sb.AppendFormat("- Entity of type \"{0}\" has the following validation errors:", eve.Entry.Entity.GetType());
+                sb.AppendLine();
                 foreach (var ve in eve.ValidationErrors)
                 {
                     sb.AppendFormat("-- Property \"{0}\".  Error: \"{1}\"", ve.PropertyName, ve.ErrorMessage);

@@ -138,9 +138,9 @@ namespace TalteLio.Domain.Model
                 string result = "";
                 if (Vendor == DBVendor.Oracle)
                 {
-                    // Database is written under the User Id key; with a password login a second
-                    // User Id from UserId is appended after it.
-                    result = "Data Source=" + this.DbHost + ";User Id=" + this.Database + ";";
+                    // The data source names the database; with a password login the User Id from
+                    // UserId is appended after it.
+                    result = "Data Source=" + this.DbHost + ";";
                     if (IsTrustedConnection)
                         result = result + "Integrated Security=yes";
                     else

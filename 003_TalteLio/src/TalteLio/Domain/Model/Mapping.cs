@@ -149,9 +149,7 @@ namespace TalteLio.Domain.Model
                 _ruleParams = value;
                 if (value != null)
                 {
-                    // Semicolons are stripped from every non-null value before it is stored, so
-                    // "x;y" is kept as "xy". The change notice is raised only for non-null values.
-                    _ruleParams = _ruleParams.Replace(";", "");
+                    // The change notice is raised only for non-null values.
                     NotifyPropertyChanged(nameof(RuleParameters)); 
                 }
             }
@@ -283,12 +281,12 @@ namespace TalteLio.Domain.Model
             set => _parentHierarchy = value;
         }
         /// <summary>
-        /// Take hashcode of the base object.
+        /// Take hashcode of the text Equals compares.
         /// </summary>
         /// <returns></returns>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return ToString().GetHashCode();
 		}
 
         /// <summary>
@@ -316,7 +314,7 @@ namespace TalteLio.Domain.Model
 
 			// Two mappings are equal when their ToString texts match, so different mappings with
 			// the same document, destination, source and rule names compare equal. GetHashCode
-			// still uses the base object, so equal mappings may hash differently.
+			// hashes the same text, so equal mappings hash alike.
 			return this.ToString() == obj.ToString();
 		}
 

@@ -33,11 +33,8 @@ namespace TalteLio.Domain.Model {
             get { return _mappingDocument; }
             set {
                 _mappingDocument = value;
-                // The notice depends on the requirement being set, not on the new value, so
-                // assigning the document before the requirement raises no change event.
-                if (_requirement != null) {
-                    NotifyPropertyChanged(MemberBase.GetName(() => MappingDocument));
-                }
+                // The document is announced whether or not the requirement is set yet.
+                NotifyPropertyChanged(MemberBase.GetName(() => MappingDocument));
             }
         }
 
@@ -51,8 +48,7 @@ namespace TalteLio.Domain.Model {
             get { return _requirement; }
             set {
                 _requirement = value;
-                // Setting the requirement to null raises no notice, and once set it enables the
-                // notices of MappingDocument and Value.
+                // Setting the requirement to null raises no notice.
                 if (value != null) { NotifyPropertyChanged(MemberBase.GetName(() => Requirement)); }
             }
         }
@@ -64,11 +60,8 @@ namespace TalteLio.Domain.Model {
             get { return _value; }
             set {
                 _value = value;
-                // As with MappingDocument, a value set before the requirement is assigned raises
-                // no change event, so set Requirement first when binding.
-                if (_requirement != null) {
-                    NotifyPropertyChanged(MemberBase.GetName(() => Value));
-                }
+                // The value is announced whether or not the requirement is set yet.
+                NotifyPropertyChanged(MemberBase.GetName(() => Value));
             }
         }
 

@@ -168,7 +168,12 @@ namespace TalteLio.Domain.Model
         {
             // Equality rests on the ToString text. Two records with the same MappingDocumentId and
             // VersionName count as equal even when Version or DocumentFileName differ.
-            return ToString() == obj.ToString();
+            return obj != null && ToString() == obj.ToString();
+        }
+
+        public override int GetHashCode()
+        {
+            return ToString().GetHashCode();
         }
         #endregion
 

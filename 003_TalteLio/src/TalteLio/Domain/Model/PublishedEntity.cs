@@ -171,7 +171,12 @@ namespace TalteLio.Domain.Model
         {
             // Records compare by their ToString text. The same EntityId and VersionName make two
             // records equal whatever their Version or DocumentFileName.
-            return ToString() == obj.ToString();
+            return obj != null && ToString() == obj.ToString();
+        }
+
+        public override int GetHashCode()
+        {
+            return ToString().GetHashCode();
         }
         #endregion
 

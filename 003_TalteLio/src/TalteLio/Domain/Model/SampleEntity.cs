@@ -102,11 +102,12 @@ namespace TalteLio.Domain.Model
 		#region IComparable Members
 
 		/// <summary>
-		/// Ordering uses SampleEntityId alone. Any argument that is not a SampleEntity throws
-		/// ArgumentException.
+		/// Ordering uses SampleEntityId alone; null sorts first. Any other argument that is not a
+		/// SampleEntity throws ArgumentException.
 		/// </summary>
 		public int CompareTo(object obj)
 		{
+			if (obj == null) return 1;
 			if (obj is SampleEntity) {
 				return SampleEntityId.CompareTo(((SampleEntity)obj).SampleEntityId);
 			}
@@ -123,6 +124,11 @@ namespace TalteLio.Domain.Model
 				return SampleEntityId == ((SampleEntity)obj).SampleEntityId;
 			}
 			return false;
+		}
+
+		public override int GetHashCode()
+		{
+			return SampleEntityId.GetHashCode();
 		}
 
 		#endregion

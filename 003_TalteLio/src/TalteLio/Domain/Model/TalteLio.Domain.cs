@@ -37,5 +37,10 @@ namespace TalteLio.Domain.Model
 				return false;
 			return DocumentTypeId == ((DocumentType)obj).DocumentTypeId;
 		}
+
+		public override int GetHashCode()
+		{
+			return DocumentTypeId.GetHashCode();
+		}
 	}
 }

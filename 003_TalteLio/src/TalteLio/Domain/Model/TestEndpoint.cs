@@ -79,12 +79,8 @@ namespace TalteLio.Domain.Model
 			set
 			{
 				_properties = value;
-				// A null collection is stored silently. The other setters here notify even when
-				// the value is null.
-				if (value != null)
-				{
-					NotifyPropertyChanged("Properties");
-				}
+				// As with the other setters here, a null collection is announced too.
+				NotifyPropertyChanged("Properties");
 			}
 		}
 	}
