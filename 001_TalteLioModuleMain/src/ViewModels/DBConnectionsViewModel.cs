@@ -205,6 +205,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     connectionString = sr.ReadLine();
                 }
             }
+            store.Dispose();
 
             if (this.ModelConnections.Count > 0)
             {
@@ -316,7 +317,9 @@ namespace TalteLio.ModuleMain.ViewModels
                 // changing the vendor changes how the test connects.
                 DataLayer.IDbObjectQuery sourceObjectQuery = DataLayer.DbObjectQueryFactory.GetDbObjectQuery(_domainProxy, this.SelectedConnection.Vendor);
                 bool connectStatus = sourceObjectQuery.TestConnection(objectQuery);
-                MessageBoxResult result = MessageBox.Show("Connection Successful", "Connection Confirmation", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBoxResult result = connectStatus
+                    ? MessageBox.Show("Connection Successful", "Connection Confirmation", MessageBoxButton.OK, MessageBoxImage.Information)
+                    : MessageBox.Show("Connection Failed", "Connection Confirmation", MessageBoxButton.OK, MessageBoxImage.Error);
 
             }
             catch (Exception ex)
@@ -365,6 +368,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 }
                 
             }
+            store.Dispose();
 
             // Let the world know that the saved connections need to be reloaded
             _eventAggregator.GetEvent<MainModule.DbConnectionsChangedEvent>().Publish("DbConnections");
