@@ -75,9 +75,9 @@ namespace TalteLio.ModuleMain.ViewModels
                         SelectedContextFilter = ModelContextFilters[1];
                 }
             }
-            // This reloads the full, unfiltered list, replacing whatever the filter setter just
-            // built.
-            ModelDataTypes = GetDataTypes();
+            // Reapplying the chosen filter reloads the data types from the domain proxy, so the
+            // list still matches the filter shown.
+            SelectedContextFilter = SelectedContextFilter;
             if (ModelDataTypes != null)
             {
                 if (ModelDataTypes.Count > 0)
@@ -172,6 +172,8 @@ namespace TalteLio.ModuleMain.ViewModels
             get { return _selectedDataType; }
             set
             {
+                if (_selectedDataType != null)
+                    _selectedDataType.PropertyChanged -= DataType_PropertyChanged;
                 _selectedDataType = value;
                 NotifyPropertyChanged("SelectedDataType");
 
@@ -193,7 +195,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     }
 
                     // Edits on the selected type must re-evaluate CanSave, so the handler below
-                    // follows its changes.
+                    // follows its changes; the previous selection's handler was removed above.
                     SelectedDataType.PropertyChanged += DataType_PropertyChanged;
                 }
             }
@@ -259,9 +261,11 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 saveType = SelectedDataType;
                 // The saved object returned by the proxy replaces the local one and goes to the
-                // end of the list.
+                // end of the list. The proxy is called first, so a failed save leaves the edited
+                // type in the list.
+                var saved = _domainProxy.SaveDataType(saveType);
                 var removed = ModelDataTypes.Remove(saveType);
-                ModelDataTypes.Add(_domainProxy.SaveDataType(saveType));
+                ModelDataTypes.Add(saved);
                 // The name is taken from the type saved: the list's selection is cleared when it
                 // is removed, so SelectedDataType is null by now.
                 _eventAggregator.GetEvent<MainModule.DataTypesChangedEvent>().Publish("The Data Type " + saveType.Name + " has been saved.");
