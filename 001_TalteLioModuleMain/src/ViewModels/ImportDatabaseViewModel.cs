@@ -98,6 +98,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     }
                 }
             }
+            connectionStore.Dispose();
 
             // When the file holds no connections, SelectedConnection keeps whatever it held
             // before.
@@ -140,6 +141,8 @@ namespace TalteLio.ModuleMain.ViewModels
                 {
                     NotifyPropertyChanged("SelectedConnection");
                 }
+                // Refresh needs a connection to query, so it follows every change, including null.
+                RefreshCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -212,7 +215,7 @@ namespace TalteLio.ModuleMain.ViewModels
 
         public bool CanRefresh()
         {
-            return true;
+            return SelectedConnection != null;
         }
 
         public void Refresh()
