@@ -39,7 +39,8 @@ namespace TalteLio.ModuleMain.ViewModels
             _domainProxy = domainProxy;
 
             // The commands must exist before Initialise runs, because the SelectedRequirement
-            // setter calls RaiseCanExecuteChanged on SaveCommand and CancelCommand.
+            // setter calls RaiseCanExecuteChanged on SaveCommand, CancelCommand and
+            // DeleteRequirementCommand.
             SaveCommand = new DelegateCommand(Save, CanSave);
             CloseCommand = new DelegateCommand(Close, CanClose);
             CancelCommand = new DelegateCommand(Cancel, CanCancel);
@@ -101,11 +102,12 @@ namespace TalteLio.ModuleMain.ViewModels
 
         /// <summary>
         /// Subscribed to RequirementsChangedEvent, so this also runs after Save publishes that
-        /// event here. It reloads all requirements without applying SelectedContextFilter.
+        /// event here. It reloads the requirements through SelectedContextFilter, so the chosen
+        /// filter still applies.
         /// </summary>
         public void RefreshRequirements(string msg)
         {
-            ModelRequirements = new ObservableCollection<Requirement>(_domainProxy.GetRequirements());
+            SelectedContextFilter = SelectedContextFilter;
 
             if (ModelRequirements != null)
             {
@@ -152,10 +154,12 @@ namespace TalteLio.ModuleMain.ViewModels
                     model = SelectedRequirement;
 
                     // Note: Remove in-memory Requirement & replace with returned Requirement.
+                    // The proxy returns the saved requirement as an instance of its own. It is
+                    // saved first, so a failed save leaves the requirement and its edits in the
+                    // list; the in-memory one is then removed so the list does not hold both.
+                    var saved = _domainProxy.SaveRequirement(model);
                     var resultRem = ModelRequirements.Remove(model);
-                    // The proxy returns the saved requirement as an instance of its own. The
-                    // in-memory one is removed first so the list does not hold both.
-                    ModelRequirements.Add(_domainProxy.SaveRequirement(model));
+                    ModelRequirements.Add(saved);
 
                     // The name comes from the instance as it was before saving.
                     _eventAggregator.GetEvent<MainModule.RequirementsChangedEvent>().Publish(model.Name + " updated - valid");
@@ -436,6 +440,8 @@ namespace TalteLio.ModuleMain.ViewModels
             }
             set
             {
+                if (selectedRequirement != null)
+                    selectedRequirement.PropertyChanged -= Requirement_PropertyChanged;
                 selectedRequirement = value;
 
                 if (selectedRequirement != null)
@@ -451,7 +457,8 @@ namespace TalteLio.ModuleMain.ViewModels
 
             
                     // Edits to the selected requirement re-evaluate Save and Cancel, since CanSave
-                    // and CanCancel depend on IsDirty and HasPropertyErrors.
+                    // and CanCancel depend on IsDirty and HasPropertyErrors. The previous
+                    // selection's handler was removed above.
                     selectedRequirement.PropertyChanged += Requirement_PropertyChanged;
 
                 }
@@ -461,6 +468,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 //trigger command event again
                 SaveCommand.RaiseCanExecuteChanged();
                 CancelCommand.RaiseCanExecuteChanged();
+                DeleteRequirementCommand.RaiseCanExecuteChanged();
             }
         }
 
