@@ -439,6 +439,12 @@ namespace TalteLio.ModuleMain.ViewModels
         {
             // keep the ones we have deleted
             _deletedAttributes.Add(_selectedEntityAttribute);
+            // The attributes after it move up one place, so the order numbers keep running
+            // 1..Count without a gap that MoveUp and MoveDown cannot cross.
+            foreach (Attribute attr in this.SelectedEntity.Attributes.Where(x => x.OrderNumber > _selectedEntityAttribute.OrderNumber))
+            {
+                attr.OrderNumber--;
+            }
             bool removed = this.SelectedEntity.Attributes.Remove(_selectedEntityAttribute);
 
             _selectedEntity.IsDirty = true;
@@ -463,6 +469,8 @@ namespace TalteLio.ModuleMain.ViewModels
 
             // string is the default
             newAttribute.DataTypeId = TalteLio.Domain.Model.SystemDataType.String;
+            // it goes last, so the order numbers keep running 1..Count
+            newAttribute.OrderNumber = SelectedEntity.Attributes.Count + 1;
 
             SelectedEntity.Attributes.Add(newAttribute);
             this.SelectedEntityAttribute = newAttribute;
@@ -563,7 +571,8 @@ namespace TalteLio.ModuleMain.ViewModels
         }
 
         /// <summary>
-        /// Each non-null selection adds an Attribute_PropertyChanged handler to that attribute.
+        /// Each non-null selection adds an Attribute_PropertyChanged handler to that attribute,
+        /// and the previous selection's handler is removed.
         /// </summary>
         public Attribute SelectedEntityAttribute
         {
@@ -573,6 +582,11 @@ namespace TalteLio.ModuleMain.ViewModels
             }
             set
             {
+                if (_selectedEntityAttribute != null)
+                {
+                    _selectedEntityAttribute.PropertyChanged -= new PropertyChangedEventHandler(Attribute_PropertyChanged);
+                }
+
                 _selectedEntityAttribute = value;
 
                 if (_selectedEntityAttribute != null)
