@@ -70,8 +70,8 @@ namespace TalteLio.ModuleMain.ViewModels
         void Initialise()
         {
             _publishEntity = new PublishedEntity();
-            // CanPublish reads VersionName and DocumentFileName on this object, so any property
-            // change re-queries the command.
+            // CanDraft and CanPublish read DocumentFileName and VersionName on this object, so any
+            // property change re-queries both commands.
             _publishEntity.PropertyChanged += PublishEntity_PropertyChanged;
             // Both events run Initialise(string), which reloads contexts, entities and document
             // types. The parameterless overload is called only from the constructor, so each
@@ -96,8 +96,8 @@ namespace TalteLio.ModuleMain.ViewModels
                     if (ModelContextFilters.Count > 1)
                     {
                         // With the no-filter entry inserted at index 1, this default picks "= No
-                        // Filter =" whenever no filter was restored. With zero stored contexts the
-                        // Insert above has already thrown.
+                        // Filter =" whenever no filter was restored. With zero stored contexts it is
+                        // the only entry, and no filter stays selected.
                         SelectedContextFilter = ModelContextFilters[1];
 
                     }
@@ -108,6 +108,7 @@ namespace TalteLio.ModuleMain.ViewModels
         }
         void PublishEntity_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            DraftCommand.RaiseCanExecuteChanged();
             PublishCommand.RaiseCanExecuteChanged();
         }
         void RefreshEntities(string msg)
@@ -130,10 +131,10 @@ namespace TalteLio.ModuleMain.ViewModels
             ModelContexts = this.GetContextList();
 
             ModelContextFilters = GetContextList();//Filters must control instantiation not property.
-            // Insert at index 1 needs at least one stored context, since Insert throws when the
-            // index is past Count. The no-filter entry then sits second, and the setter above has
-            // already tried to restore the old selection before it was added.
-            ModelContextFilters.Insert(1, new Context() { Name = "= No Filter =" });
+            // The no-filter entry sits second, or first when no context is stored, since Insert
+            // throws when the index is past Count. The setter above has already tried to restore
+            // the old selection before it was added.
+            ModelContextFilters.Insert(Math.Min(1, ModelContextFilters.Count), new Context() { Name = "= No Filter =" });
         }
         void RefreshDocumentTypes(string msg)
         {
@@ -142,12 +143,12 @@ namespace TalteLio.ModuleMain.ViewModels
                 this.ModelDocumentTypes = new ObservableCollection<DocumentType>(_domainProxy.GetDocumentTypes());
                 if (ModelDocumentTypes != null)
                 {
-                    if (ModelDocumentTypes.Count > 1)
+                    if (ModelDocumentTypes.Count > 0 && PublishEntity.DocumentType == null)
                     {
-                        // When more than one document type exists, the second is chosen. This runs
-                        // on every contexts or entities change event, so it replaces the user's
-                        // choice each time.
-                        PublishEntity.DocumentType = ModelDocumentTypes[1];
+                        // When no type is chosen yet, the second is chosen, or the first when it is
+                        // the only one. This runs on every contexts or entities change event, and a
+                        // type already chosen is kept.
+                        PublishEntity.DocumentType = ModelDocumentTypes[Math.Min(1, ModelDocumentTypes.Count - 1)];
                     }
                 }
             }
