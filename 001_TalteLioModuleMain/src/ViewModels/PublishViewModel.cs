@@ -68,8 +68,8 @@ namespace TalteLio.ModuleMain.ViewModels
                 // writes into it, and RefreshDocumentTypes sets its DocumentType.
                 _publishDocument = new PublishedDocument();
 
-                // CanPublish depends on the file name and version name, so any edit to the
-                // document re-evaluates the publish command.
+                // CanDraft and CanPublish depend on the file name and version name, so any edit
+                // to the document re-evaluates both commands.
                 _publishDocument.PropertyChanged += PublishDocument_PropertyChanged;
 
                 RefreshMappingDocuments(string.Empty);
@@ -79,6 +79,7 @@ namespace TalteLio.ModuleMain.ViewModels
 
             private void PublishDocument_PropertyChanged(object sender, PropertyChangedEventArgs e)
             {
+                this.DraftCommand.RaiseCanExecuteChanged();
                 this.PublishCommand.RaiseCanExecuteChanged();
             }
 
