@@ -323,9 +323,8 @@ namespace TalteLio.DataLayer
                     // SQL Server reports max_length in bytes, and these Unicode types store 2
                     // bytes per character, so the byte count is halved to get a character count
                     // (nvarchar(50) has max_length 100 and gives 50). Other types keep their byte
-                    // length. A max_length of -1 means (max); -1 / 2 is 0 in integer division, so
-                    // an nvarchar(max) column comes out as 0.
-                    maxLength = maxLength / 2;
+                    // length. A max_length of -1 means (max) and is kept, as for varchar(max).
+                    if (maxLength > 0) maxLength = maxLength / 2;
                     break;
             }
 
