@@ -93,11 +93,12 @@ namespace TalteLio.Services.Publishers
             }
             return returnString;
         }
-        private void AddSchemaAttributes(XmlSchemaSequence sequence, Entity entity)
+        private void AddSchemaAttributes(XmlSchemaSequence sequence, Entity entity, List<Guid?> path = null)
         {
             // Reloads the entity by its ID so its Attributes list is filled, including for nested
-            // entity types reached by recursion.
+            // entity types reached by recursion. path holds the entities written above this one.
             entity = _domainProxy.GetEntity(entity.EntityId);
+            path = new List<Guid?>(path ?? new List<Guid?>()) { entity.EntityId };
             // Add a child element.
             foreach (Attribute attribute in entity.Attributes)
             {
@@ -126,9 +127,10 @@ namespace TalteLio.Services.Publishers
                     child.SchemaType = childType;
                     XmlSchemaSequence childSequence = new XmlSchemaSequence();
                     childType.Particle = childSequence;
-                    // Recurses into the nested entity. An entity that contains itself, directly or
-                    // indirectly, recurses without end.
-                    AddSchemaAttributes(childSequence, attribute.EntityType);
+                    // Recurses into the nested entity, unless it is already being written higher up
+                    // the path (an entity that contains itself); its element is then left empty.
+                    if (!path.Contains(attribute.EntityTypeId))
+                        AddSchemaAttributes(childSequence, attribute.EntityType, path);
                 }
                 else
                 {
