@@ -130,6 +130,7 @@ namespace TalteLio.Tests
         public void WordMappingDocPublisher_WritesEntitiesMappingsRulesAndRequirements()
         {
             var document = NewMappingDocument();
+            document.Mappings[2].Rule = null; // a custom rule needs no Rule
             string file = Path.Combine(_folder, "mapping.docx");
 
             var history = History("0.9");

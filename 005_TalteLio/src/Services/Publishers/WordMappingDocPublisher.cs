@@ -372,7 +372,7 @@ namespace TalteLio.Services.Publishers
 
             paragraph1.AppendBreak(BreakType.LineBreak);
 
-            var rules = _mappingDocument.Mappings.Select(x => x.Rule).ToList();
+            var rules = _mappingDocument.Mappings.Select(x => x.Rule).Where(x => x != null).ToList();
             // Distinct relies on Rule equality, so two equal rules from different mappings share
             // one row.
             rules = rules.Distinct().ToList();
