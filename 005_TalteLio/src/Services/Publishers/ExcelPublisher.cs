@@ -246,10 +246,9 @@ namespace TalteLio.Services.Publishers
 
             sheet.get_Range("A1").Columns.ColumnWidth = 40;
             sheet.get_Range("B1").Columns.ColumnWidth = 40;
-            // Wrapping and left alignment apply to all of column B. Style changes the named cell
-            // style, not just this column's formatting.
+            // Wrapping and left alignment apply to all of column B.
             sheet.get_Range("B1").Columns.WrapText = true;
-            sheet.get_Range("B1").Style.HorizontalAlignment = Excel.XlHAlign.xlHAlignLeft;
+            sheet.get_Range("B1").Columns.HorizontalAlignment = Excel.XlHAlign.xlHAlignLeft;
             sheet.get_Range("C1").Columns.ColumnWidth = 15;
             sheet.get_Range("D1").Columns.ColumnWidth = 15;
             sheet.get_Range("E1").Columns.ColumnWidth = 15;
