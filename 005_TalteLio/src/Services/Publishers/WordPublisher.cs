@@ -106,7 +106,9 @@ namespace TalteLio.Services.Publishers
                 imageFilename = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", "LogoIconWithLabel.jpg");
             }
 
-            DocPicture pic = firstParagraphOfHeader.AppendPicture(System.Drawing.Image.FromFile(imageFilename));
+            DocPicture pic;
+            using (System.Drawing.Image logo = System.Drawing.Image.FromFile(imageFilename))
+                pic = firstParagraphOfHeader.AppendPicture(logo);
             // Both origins are set to the page rather than the margin, so the logo is pinned to
             // the top-left page corner regardless of the 105pt top margin set in SetPage.
             pic.HorizontalOrigin = HorizontalOrigin.Page;
@@ -306,7 +308,7 @@ namespace TalteLio.Services.Publishers
                             txtRangeCell = cell.AppendText(item.VersionName);
                             break;
                         case 1:
-                            txtRangeCell = cell.AppendText(item.LastUpdated.ToString("dd/MMM/yyyy hh:mm:ss"));
+                            txtRangeCell = cell.AppendText(item.LastUpdated.ToString("dd/MMM/yyyy HH:mm:ss"));
                             break;
                         case 3:
                             txtRangeCell = cell.AppendText(item.VersionDescription);
@@ -369,7 +371,7 @@ namespace TalteLio.Services.Publishers
             paragraph2.AppendBreak(BreakType.LineBreak);
             range = paragraph2.AppendText("Last Updated: ");
             range.CharacterFormat.Bold = true;
-            range = paragraph2.AppendText(entity.LastUpdated.ToString("dd/MM/yyyy hh:mm:ss"));
+            range = paragraph2.AppendText(entity.LastUpdated.ToString("dd/MM/yyyy HH:mm:ss"));
             paragraph2.AppendBreak(BreakType.LineBreak);
             range = paragraph2.AppendText("Updated By: ");
             range.CharacterFormat.Bold = true;
