@@ -28,6 +28,7 @@ namespace TalteLio.Services
             else
             {
                 object result = sk1.GetValue(KeyName);
+                sk1.Close();
                 if (result == null)
                     result = defaultValue;
                 // Values of any registry type come back as their string form.
@@ -39,10 +40,11 @@ namespace TalteLio.Services
         {
             RegistryKey rk = Registry.CurrentUser;
             // CreateSubKey makes the key if needed; it is then reopened writable to set the value.
-            rk.CreateSubKey(subKey);
+            rk.CreateSubKey(subKey).Close();
             RegistryKey sk1 = rk.OpenSubKey(subKey, true);
 
             sk1.SetValue(keyName, value);
+            sk1.Close();
         }
 
     }
