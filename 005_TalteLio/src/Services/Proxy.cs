@@ -80,13 +80,12 @@ namespace TalteLio.Services
         }
 
         /// <summary>
-        /// The name is inserted into the query string without URL encoding, so characters such as
-        /// &amp; or # in it change the request. A JSON null body deserializes to null and the
-        /// IsDirty assignment then throws.
+        /// The name is URL-encoded into the query string. A JSON null body deserializes to null
+        /// and the IsDirty assignment then throws.
         /// </summary>
         public EntityFormat GetEntityFormat(string name)
         {
-            var response = DoGet(String.Format("{0}/api/EntityFormats?name={1}", webApiSite, name));
+            var response = DoGet(String.Format("{0}/api/EntityFormats?name={1}", webApiSite, Uri.EscapeDataString(name)));
             var entityFormat = JsonConvert.DeserializeObject<EntityFormat>(response);
             entityFormat.IsDirty = false;
             return entityFormat;
