@@ -365,10 +365,9 @@ namespace TalteLio.ModuleMain.ViewModels
             // data type, and that setter reads ModelContexts.
             ModelContexts = new ObservableCollection<Context>(_domainProxy.GetContexts());
             ModelContextFilters = new ObservableCollection<Context>(_domainProxy.GetContexts());
-            // Insert(1, ...) needs at least one context and throws ArgumentOutOfRangeException if
-            // GetContexts returns none. The placeholder goes in after the setter has already
-            // restored the selection.
-            ModelContextFilters.Insert(1, new Context() { Name = "-" });
+            // The placeholder sits second, or first when GetContexts returns none, since Insert
+            // throws past Count. It goes in after the setter has already restored the selection.
+            ModelContextFilters.Insert(Math.Min(1, ModelContextFilters.Count), new Context() { Name = "-" });
             if (SelectedDataType != null)
             {
                 // If the selected context is null, then we set this to the root context

@@ -111,12 +111,12 @@ namespace TalteLio.ModuleMain.ViewModels
                 {
                     this.ModelDocumentTypes = new ObservableCollection<DocumentType>(_domainProxy.GetDocumentTypes());
 
-                    // The document type chosen here is the second entry when two or more exist.
-                    // With fewer, DocumentType stays as the new document left it.
+                    // The document type chosen here is the second entry when two or more exist,
+                    // or the only one. With none, DocumentType stays as the new document left it.
                     if (this.ModelDocumentTypes != null)
-                        if (this.ModelDocumentTypes.Count > 1)
+                        if (this.ModelDocumentTypes.Count > 0)
                         {
-                            this.PublishDocument.DocumentType = this.ModelDocumentTypes[1];
+                            this.PublishDocument.DocumentType = this.ModelDocumentTypes[Math.Min(1, this.ModelDocumentTypes.Count - 1)];
                         }
                 }
                 catch (Exception ex)
