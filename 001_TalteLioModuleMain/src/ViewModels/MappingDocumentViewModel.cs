@@ -100,8 +100,8 @@ namespace TalteLio.ModuleMain.ViewModels
       {
         if (ModelMappingDocuments.Count > 0)
         {
-          // Selection always resets to the first document, so Save and Cancel do not keep the
-          // previous selection.
+          // Selection always resets to the first document, so Cancel does not keep the previous
+          // selection; Save selects the saved document again afterwards.
           SelectedMappingDocument = ModelMappingDocuments[0];
         }
       }
@@ -135,9 +135,10 @@ namespace TalteLio.ModuleMain.ViewModels
         var id = SelectedMappingDocument.MappingDocumentId;
         var savedEntity = _domainProxy.SaveMappingDocument(SelectedMappingDocument);
 
-        // Reloads everything from the proxy, so the selection moves to the first document in the
-        // list.
+        // Reloads everything from the proxy, which moves the selection to the first document in
+        // the list, so the saved document is selected again.
         Initialise();
+        SelectedMappingDocument = savedEntity;
 
         // This instance is also subscribed to this event, so publishing it runs
         // RefreshMappingDocuments here as well as in other views.
@@ -220,12 +221,14 @@ namespace TalteLio.ModuleMain.ViewModels
           // The index is taken before removal so the next document slides into the same slot.
           // Deleting index 0 of 3 selects the former index 1. Deleting index 2 of 3 leaves a count
           // of 2, so nothing is selected.
-          var index = ModelMappingDocuments.IndexOf(SelectedMappingDocument);
+          // A saved document is selected as a fresh copy, so its listed instance is found by id.
+          var listedDocument = SelectedMappingDocument.MappingDocumentId == Guid.Empty ? SelectedMappingDocument : ModelMappingDocuments.FirstOrDefault(m => m.MappingDocumentId == SelectedMappingDocument.MappingDocumentId);
+          var index = ModelMappingDocuments.IndexOf(listedDocument);
 
           var deleteSucceeded = _domainProxy.DeleteMappingDocument(SelectedMappingDocument.MappingDocumentId);
-          var removedSucceeded = ModelMappingDocuments.Remove(SelectedMappingDocument);
+          var removedSucceeded = ModelMappingDocuments.Remove(listedDocument);
 
-          if (index < ModelMappingDocuments.Count)
+          if (index >= 0 && index < ModelMappingDocuments.Count)
           {
             SelectedMappingDocument = ModelMappingDocuments[index];
           }
@@ -344,7 +347,7 @@ namespace TalteLio.ModuleMain.ViewModels
         return !HasPropertyErrors;
       }
       
-      return true;
+      return false;
     }
 
     private void EditMappings()
@@ -390,7 +393,7 @@ namespace TalteLio.ModuleMain.ViewModels
         return !HasPropertyErrors;
       }
 
-      return true;
+      return false;
     }
 
     private void EditRequirements()
@@ -453,7 +456,7 @@ namespace TalteLio.ModuleMain.ViewModels
         return !HasPropertyErrors;
       }
 
-      return true;
+      return false;
     }
 
     private void EditImages()
@@ -631,6 +634,10 @@ namespace TalteLio.ModuleMain.ViewModels
         // Saved documents are replaced by a fresh copy from the domain proxy, so the selected
         // object is not the instance held in ModelMappingDocuments and edits go to that copy.
         // Unsaved documents, whose MappingDocumentId is empty, are kept as they are.
+        if (_selectedMappingDocument != null)
+        {
+          _selectedMappingDocument.PropertyChanged -= MappingDocument_PropertyChanged;
+        }
         _selectedMappingDocument = value;
 
         if (_selectedMappingDocument != null)
@@ -656,6 +663,7 @@ namespace TalteLio.ModuleMain.ViewModels
         CancelCommand.RaiseCanExecuteChanged();
         MappingsCommand.RaiseCanExecuteChanged();
         RequirementsCommand.RaiseCanExecuteChanged();
+        ImagesCommand.RaiseCanExecuteChanged();
       }
     }
 
@@ -784,7 +792,7 @@ namespace TalteLio.ModuleMain.ViewModels
 
     /// <summary>
     /// Any change on the selected document, such as IsDirty, can alter the entity bindings and
-    /// whether Save and the editors are allowed.
+    /// whether Save, Cancel and the editors are allowed.
     /// </summary>
     private void MappingDocument_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
@@ -792,8 +800,10 @@ namespace TalteLio.ModuleMain.ViewModels
       NotifyPropertyChanged("SelectedDestinationEntity");
 
       SaveCommand.RaiseCanExecuteChanged();
+      CancelCommand.RaiseCanExecuteChanged();
       MappingsCommand.RaiseCanExecuteChanged();
       RequirementsCommand.RaiseCanExecuteChanged();
+      ImagesCommand.RaiseCanExecuteChanged();
     }
 
     #endregion Events
@@ -851,6 +861,7 @@ namespace TalteLio.ModuleMain.ViewModels
         // re-evaluated on every lookup.
         MappingsCommand.RaiseCanExecuteChanged();
         RequirementsCommand.RaiseCanExecuteChanged();
+        ImagesCommand.RaiseCanExecuteChanged();
 
         return error;
       }
