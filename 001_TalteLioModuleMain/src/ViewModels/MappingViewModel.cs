@@ -46,7 +46,8 @@ namespace TalteLio.ModuleMain.ViewModels
             this.CloseCommand = new DelegateCommand(() => this.Close(), this.CanClose);
             this.AddInstanceCommand = new DelegateCommand(this.AddInstance, this.CanAddInstance);
             this.RemoveInstanceCommand = new DelegateCommand(this.RemoveInstance, this.CanRemoveInstance);
-            // Rule and document changes published elsewhere reload this view's rules and document.
+            // Rule and document changes published elsewhere reload this view's rules, and its
+            // document while it holds no unsaved edits.
             _eventAggregator.GetEvent<MainModule.RulesChangedEvent>().Subscribe(RefreshRules);
             var mappingsChangedToken = _eventAggregator.GetEvent<MainModule.MappingDocumentsChangedEvent>().Subscribe(RefreshMappings);
 
@@ -87,7 +88,7 @@ namespace TalteLio.ModuleMain.ViewModels
             _deletedMappings = new List<Mapping>();
             if (this.MappingDocument.Mappings != null)
             {
-                if (this.MappingDocument.Mappings.Count > 1)
+                if (this.MappingDocument.Mappings.Count > 0)
                     this.SelectedMapping = this.MappingDocument.Mappings[0];
             }
 
@@ -103,7 +104,16 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void RefreshMappings(string msg)
         {
+            // A reload would drop this view's unsaved edits (changed, added or removed rows), so
+            // the stored document is not reloaded while there are any.
+            if (_deletedMappings.Count > 0 || this.MappingDocument.Mappings.Any(m => m.IsDirty))
+            {
+                return;
+            }
+            Guid selectedMappingId = _selectedMapping == null ? Guid.Empty : _selectedMapping.MappingId;
             this.MappingDocument = _domainProxy.GetMappingDocument(this.MappingDocument.MappingDocumentId);
+            // The reloaded document holds new mapping objects, so the selection is taken over by id.
+            this.SelectedMapping = this.MappingDocument.Mappings.FirstOrDefault(m => selectedMappingId != Guid.Empty && m.MappingId == selectedMappingId);
             this.ModelRules = new ObservableCollection<Rule>(_domainProxy.GetRules());
         }
         #endregion
@@ -138,8 +148,8 @@ namespace TalteLio.ModuleMain.ViewModels
                 Guid selectedMappingDocumentId = _mappingDocument.MappingDocumentId;
                 MappingDocument mappingDocument = _domainProxy.SaveMappingDocument(_mappingDocument);
                 // Reloads the stored document and resets the pending removals. This view also
-                // handles MappingDocumentsChangedEvent, so the publish below makes it reload once
-                // more through RefreshMappings.
+                // handles MappingDocumentsChangedEvent, so the publish below can make it reload
+                // once more through RefreshMappings.
                 this.Initialise(_mappingDocument.MappingDocumentId);
                 _eventAggregator.GetEvent<MainModule.MappingDocumentsChangedEvent>().Publish("");
                 _eventAggregator.GetEvent<NotificationEvent>().Publish("Mapping document saved.");
@@ -220,7 +230,7 @@ namespace TalteLio.ModuleMain.ViewModels
             Mapping descendantMapping;
             List<Attribute> entityAttributes;
 
-            List<Mapping> parentMappings = this.MappingDocument.Mappings.Where(a => a.DestinationAttribute.AttributeId == _selectedMapping.DestinationAttributeId).OrderByDescending(a => a.DestinationAttributeIndex).ToList();
+            List<Mapping> parentMappings = this.MappingDocument.Mappings.Where(a => a.DestinationAttribute != null && a.DestinationAttribute.AttributeId == _selectedMapping.DestinationAttributeId).OrderByDescending(a => a.DestinationAttributeIndex).ToList();
             lastDescendantId = parentMappings.Select(a => a.DestinationAttributeIndex).FirstOrDefault();
             insertIndex = this.MappingDocument.Mappings.IndexOf(this.SelectedMapping);
 
@@ -289,11 +299,23 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void RemoveInstance()
         {
+            Mapping instanceMapping = _selectedMapping;
             Guid parentAttributeId = _selectedMapping.DestinationAttributeId;
-            Boolean isDeleted = this.MappingDocument.Mappings.Remove(_selectedMapping);
+            // The row is found by reference, because Equals also matches other instances of the
+            // same field. The rows after it that lie deeper in the hierarchy are its child rows,
+            // inserted with it by AddInstance, and they go with it.
+            Int32 index = this.MappingDocument.Mappings.ToList().FindIndex(m => ReferenceEquals(m, instanceMapping));
+            String parentHierarchy = instanceMapping.ParentHierarchy ?? String.Empty;
+            while (index + 1 < this.MappingDocument.Mappings.Count && (this.MappingDocument.Mappings[index + 1].ParentHierarchy ?? String.Empty).Length > parentHierarchy.Length && this.MappingDocument.Mappings[index + 1].ParentHierarchy.StartsWith(parentHierarchy))
+            {
+                _deletedMappings.Add(this.MappingDocument.Mappings[index + 1]);
+                this.MappingDocument.Mappings.RemoveAt(index + 1);
+            }
+            this.MappingDocument.Mappings.RemoveAt(index);
             // Removed mappings are collected here. Initialise replaces the list, so Save, Cancel
             // and construction all clear it.
-            _deletedMappings.Add(_selectedMapping);
+            _deletedMappings.Add(instanceMapping);
+            this.SelectedMapping = null;
         }
 
         public ObservableCollection<Attribute> ValidSourceAttributes
@@ -366,11 +388,11 @@ namespace TalteLio.ModuleMain.ViewModels
                     {
                         this.IsSelectedMappingSourceCustom = false;
                     }
-                    this.NotifyPropertyChanged("SelectedMapping");
-                    this.NotifyPropertyChanged("ModelRules");
-                    this.AddInstanceCommand.RaiseCanExecuteChanged();
-                    this.RemoveInstanceCommand.RaiseCanExecuteChanged();
                 }
+                this.NotifyPropertyChanged("SelectedMapping");
+                this.NotifyPropertyChanged("ModelRules");
+                this.AddInstanceCommand.RaiseCanExecuteChanged();
+                this.RemoveInstanceCommand.RaiseCanExecuteChanged();
             }
         }
         #endregion
@@ -401,11 +423,11 @@ namespace TalteLio.ModuleMain.ViewModels
             set
             {
                 _isSelectedMappingRuleCustom = value;
-                if (_isSelectedMappingRuleCustom)
+                if (_isSelectedMappingRuleCustom && _selectedMapping != null)
                 {
                     // Turning the flag on assigns the custom rule fetched in the constructor.
-                    // Turning it off leaves Rule unchanged. Setting it to true needs a selected
-                    // mapping.
+                    // Turning it off leaves Rule unchanged. With no selected mapping only the
+                    // flag changes.
                     _selectedMapping.Rule = _defaultRule;
                 }
                 this.NotifyPropertyChanged("IsSelectedMappingRuleCustom");
