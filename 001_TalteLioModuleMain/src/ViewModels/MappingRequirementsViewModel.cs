@@ -65,7 +65,8 @@ namespace TalteLio.ModuleMain.ViewModels
             // The removal list is cleared on every load, so removals only live until the next
             // Initialise.
             _deletedRequirements = new List<MappingDocumentRequirement>();
-            // When the document has no requirements, the earlier selection is kept unchanged.
+            // When the document has no requirements, nothing stays selected.
+            SelectedDocumentRequirement = null;
             if (MappingDocument.Requirements != null)
             {
                 var totalCount = MappingDocument.Requirements.Count;
@@ -216,9 +217,11 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void RemoveRequirement()
         {
-            var result = MappingDocument.Requirements.Remove(_selectedDocumentRequirement);
+            var documentRequirement = _selectedDocumentRequirement;
+            var result = MappingDocument.Requirements.Remove(documentRequirement);
             // Removed items are kept here until the next Initialise clears the list.
-            _deletedRequirements.Add(_selectedDocumentRequirement);            
+            _deletedRequirements.Add(documentRequirement);            
+            SelectedDocumentRequirement = null;
         }
         #endregion
 
@@ -241,9 +244,12 @@ namespace TalteLio.ModuleMain.ViewModels
             set
             {
                 _selectedRequirement = value;
-                // Precondition: a document requirement must already be selected, because the
-                // chosen requirement is written straight onto it.
-                SelectedDocumentRequirement.Requirement = value;
+                // The chosen requirement is written straight onto the selected document
+                // requirement, when one is selected.
+                if (SelectedDocumentRequirement != null)
+                {
+                    SelectedDocumentRequirement.Requirement = value;
+                }
                 if(_selectedRequirement!=null)
                 {
                     NotifyPropertyChanged("SelectedRequirement");
@@ -258,14 +264,15 @@ namespace TalteLio.ModuleMain.ViewModels
             set
             {
                 _selectedDocumentRequirement = value;
-                // Only a non-null value raises notifications and re-evaluates RemoveCommand, so
-                // setting null leaves bound views and the command as they were.
-                if (_selectedDocumentRequirement != null)
-                {
-                    NotifyPropertyChanged("SelectedDocumentRequirement");
-                    NotifyPropertyChanged("IsDocumentRequirementSelected");
-                    RemoveCommand.RaiseCanExecuteChanged();
-                }
+                // The requirement shown follows the selected document requirement, so a refreshed
+                // requirement list cannot write an earlier choice onto this one.
+                _selectedRequirement = value == null ? null : value.Requirement;
+                // Every value, null too, raises notifications and re-evaluates RemoveCommand.
+                NotifyPropertyChanged("SelectedDocumentRequirement");
+                NotifyPropertyChanged("IsDocumentRequirementSelected");
+                NotifyPropertyChanged("SelectedRequirement");
+                NotifyPropertyChanged("SelectedRequirementDescription");
+                RemoveCommand.RaiseCanExecuteChanged();
             }
         }
 
