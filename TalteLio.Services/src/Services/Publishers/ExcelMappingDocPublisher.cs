@@ -96,15 +96,15 @@ namespace TalteLio.Services.Publishers
             range = sheet.Range[sheet.Cells[2, 1], sheet.Cells[2, 3]];
             range.Font.Bold        = true;
 
-            ((Worksheet)sheet).Range["A1", Type.Missing].Columns.ColumnWidth = 40;
-            ((Worksheet)sheet).Range["B1", Type.Missing].Columns.ColumnWidth = 30;
-            ((Worksheet)sheet).Range["C1", Type.Missing].Columns.ColumnWidth = 40;
+            sheet.Range["A1", Type.Missing].Columns.ColumnWidth = 40;
+            sheet.Range["B1", Type.Missing].Columns.ColumnWidth = 30;
+            sheet.Range["C1", Type.Missing].Columns.ColumnWidth = 40;
 
-            ((Worksheet) sheet).Range["A1", Type.Missing].Columns.WrapText            = true;
-            ((Worksheet) sheet).Range["A1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
-            ((Worksheet) sheet).Range["B1", Type.Missing].Columns.WrapText            = true;
-            ((Worksheet) sheet).Range["B1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
-            ((Worksheet) sheet).Range["C1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["A1", Type.Missing].Columns.WrapText            = true;
+            sheet.Range["A1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["B1", Type.Missing].Columns.WrapText            = true;
+            sheet.Range["B1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["C1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
 
 
             // Row 1 holds the sheet header and row 2 the column titles, so data starts on row 3;
@@ -180,16 +180,16 @@ namespace TalteLio.Services.Publishers
             range = sheet.Range[sheet.Cells[2, 1], sheet.Cells[2, 3]];
             range.Font.Bold        = true;
 
-            ((Worksheet)sheet).Range["A1", Type.Missing].Columns.ColumnWidth = 40;
-            ((Worksheet)sheet).Range["B1", Type.Missing].Columns.ColumnWidth = 100;
-            ((Worksheet)sheet).Range["C1", Type.Missing].Columns.ColumnWidth = 200;
+            sheet.Range["A1", Type.Missing].Columns.ColumnWidth = 40;
+            sheet.Range["B1", Type.Missing].Columns.ColumnWidth = 100;
+            sheet.Range["C1", Type.Missing].Columns.ColumnWidth = 200;
 
 
-            ((Worksheet) sheet).Range["A1", Type.Missing].Columns.WrapText            = true;
-            ((Worksheet) sheet).Range["A1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
-            ((Worksheet) sheet).Range["B1", Type.Missing].Columns.WrapText            = true;
-            ((Worksheet) sheet).Range["B1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
-            ((Worksheet) sheet).Range["C1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["A1", Type.Missing].Columns.WrapText            = true;
+            sheet.Range["A1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["B1", Type.Missing].Columns.WrapText            = true;
+            sheet.Range["B1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["C1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
 
             var i = 3; //move to the 3rd row
 
@@ -235,16 +235,16 @@ namespace TalteLio.Services.Publishers
             range.WrapText = true;
 
 
-            ((Worksheet)sheet).Range["A1", Type.Missing].Columns.ColumnWidth = 40;
-            ((Worksheet)sheet).Range["B1", Type.Missing].Columns.ColumnWidth = 80;
-            ((Worksheet)sheet).Range["C1", Type.Missing].Columns.ColumnWidth = 30;
+            sheet.Range["A1", Type.Missing].Columns.ColumnWidth = 40;
+            sheet.Range["B1", Type.Missing].Columns.ColumnWidth = 80;
+            sheet.Range["C1", Type.Missing].Columns.ColumnWidth = 30;
 
 
-            ((Worksheet) sheet).Range["A1", Type.Missing].Columns.WrapText            = true;
-            ((Worksheet) sheet).Range["A1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
-            ((Worksheet) sheet).Range["B1", Type.Missing].Columns.WrapText            = true;
-            ((Worksheet) sheet).Range["B1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
-            ((Worksheet) sheet).Range["C1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["A1", Type.Missing].Columns.WrapText            = true;
+            sheet.Range["A1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["B1", Type.Missing].Columns.WrapText            = true;
+            sheet.Range["B1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
+            sheet.Range["C1", Type.Missing].Style.VerticalAlignment     = XlVAlign.xlVAlignTop;
 
             var i = 3; //move to the 3rd row
 
