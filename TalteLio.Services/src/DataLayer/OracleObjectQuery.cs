@@ -48,7 +48,7 @@ namespace TalteLio.DataLayer
             try
             {
                 conn.Open();
-                IDbCommand cmd = (IDbCommand)conn.CreateCommand();
+                IDbCommand cmd = conn.CreateCommand();
                 string cmdString = "";
                 // The filter drops names containing '$', which removes system-generated objects.
                 // Sorting is by the combined OWNER.TABLE string.
@@ -92,7 +92,7 @@ namespace TalteLio.DataLayer
             try
             {
                 conn.Open();
-                IDbCommand cmd = (IDbCommand)conn.CreateCommand();
+                IDbCommand cmd = conn.CreateCommand();
                 string cmdString = "";
                 // Same shape as the table query, so views and tables can share one list format.
                 cmdString =
@@ -133,7 +133,7 @@ namespace TalteLio.DataLayer
             try
             {
                 conn.Open();
-                IDbCommand cmd = (IDbCommand)conn.CreateCommand();
+                IDbCommand cmd = conn.CreateCommand();
                 string cmdString = "";
                 // Tables and views use all_tab_columns, and procedures use all_arguments. For any
                 // other object type cmdString stays empty and the query fails when it runs.
@@ -258,7 +258,7 @@ namespace TalteLio.DataLayer
             try
             {
                 conn.Open();
-                IDbCommand cmd = (IDbCommand)conn.CreateCommand();
+                IDbCommand cmd = conn.CreateCommand();
                 string cmdString = "";
                 cmdString =
                 @"select owner || '.' || object_name || '.' || procedure_name
