@@ -281,8 +281,7 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/Rules/{1}", webApiSite, ruleId);
             var response = DoDelete(request);
-            var success = response;
-            return success;
+            return response;
         }
 
         #endregion
@@ -362,16 +361,14 @@ namespace TalteLio.Services
         {
             string url = String.Format("{0}/api/Entities?entityId={1}", webApiSite, entityId);
             var response = DoDelete(url);
-            var success = response;
-            return success;
+            return response;
         }
 
         public bool DeleteMappingDocument(Guid mappingDocumentId)
         {
             string url = String.Format("{0}/api/MappingDocuments?mappingDocumentId={1}", webApiSite, mappingDocumentId);
             var response = DoDelete(url);
-            var success = response;
-            return success;
+            return response;
         }
 
         #endregion
@@ -454,8 +451,7 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/Contexts/{1}", webApiSite, contextId);
             var response = DoDelete(request);
-            var success = response;
-            return success;
+            return response;
         }
 
 
@@ -496,8 +492,7 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/Requirements/{1}", webApiSite, requirementId);
             var response = DoDelete(request);
-            var success = response;
-            return success;
+            return response;
         }
 
 
@@ -551,8 +546,7 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/DataTypes?dataTypeId={1}", webApiSite, dataTypeId);
             var response = DoDelete(request);
-            var success = response;
-            return success;
+            return response;
         }
         #endregion
 
@@ -593,8 +587,7 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/TestEndPoints/{1}", webApiSite, endpoint.TestEndpointId);
             var response = DoDelete(request);
-            var success = response;
-            return success;
+            return response;
         }
 
         #endregion
@@ -656,8 +649,7 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/Images?imageId={1}", webApiSite, image.ImageId);
             var response = DoDelete(request);
-            var success = response;
-            return success;
+            return response;
         }
         #endregion
         #region Db Vendors and Db Types
