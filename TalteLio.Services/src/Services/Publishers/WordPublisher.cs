@@ -270,10 +270,10 @@ namespace TalteLio.Services.Publishers
 
             for (int i = 0; i < headings.Length; ++i)
             {
-                var paragraph = row.Cells[i];
-                paragraph.CellFormat.BackColor = ColorTranslator.FromHtml("#293955");
+                var headerCell = row.Cells[i];
+                headerCell.CellFormat.BackColor = ColorTranslator.FromHtml("#293955");
 
-                var cell = paragraph.AddParagraph();
+                var cell = headerCell.AddParagraph();
                 row.Cells[i].CellFormat.VerticalAlignment = VerticalAlignment.Middle;
                 cell.Format.HorizontalAlignment = HorizontalAlignment.Left;
 
