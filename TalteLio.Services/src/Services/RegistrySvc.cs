@@ -13,7 +13,7 @@ namespace TalteLio.Services
             this.subKey = subKey;
         }
 
-        public string Read(string KeyName, string defaultValue)
+        public string Read(string keyName, string defaultValue)
         {
             RegistryKey rk = Registry.CurrentUser;
 
@@ -27,7 +27,7 @@ namespace TalteLio.Services
             }
             else
             {
-                object result = sk1.GetValue(KeyName);
+                object result = sk1.GetValue(keyName);
                 sk1.Close();
                 if (result == null)
                     result = defaultValue;
