@@ -108,8 +108,8 @@ namespace TalteLio.Services
         public List<Attribute> GetEntityAttributesTree(Guid entityId)
         {
             var response = DoGet(String.Format("{0}/api/Attributes?entityId={1}", webApiSite, entityId));
-            var entity = JsonConvert.DeserializeObject<List<Attribute>>(response);
-            return entity;
+            var attributes = JsonConvert.DeserializeObject<List<Attribute>>(response);
+            return attributes;
         }
         /// <summary>
         /// parentHierarchy is placed in the query string unencoded, and a null value yields an
@@ -118,8 +118,8 @@ namespace TalteLio.Services
         public List<Attribute> GetEntityAttributesTree(Guid entityId, string parentHierarchy)
         {
             var response = DoGet(String.Format("{0}/api/Attributes?entityId={1}&parentHierarchy={2}", webApiSite, entityId, parentHierarchy));
-            var entity = JsonConvert.DeserializeObject<List<Attribute>>(response);
-            return entity;
+            var attributes = JsonConvert.DeserializeObject<List<Attribute>>(response);
+            return attributes;
         }
 
         /// <summary>
@@ -211,8 +211,8 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/Requirements", webApiSite);
             var response = DoGet(request);
-            var lstContext = JsonConvert.DeserializeObject<List<Requirement>>(response);
-            return lstContext;
+            var lstRequirements = JsonConvert.DeserializeObject<List<Requirement>>(response);
+            return lstRequirements;
         }
 
         /// <summary>
@@ -223,8 +223,8 @@ namespace TalteLio.Services
         {
             string request = String.Format("{0}/api/Requirements?isIncludedByDefaultOnly=true", webApiSite);
             var response = DoGet(request);
-            var lstContext = JsonConvert.DeserializeObject<List<Requirement>>(response);
-            return lstContext;
+            var lstRequirements = JsonConvert.DeserializeObject<List<Requirement>>(response);
+            return lstRequirements;
         }
 
         #endregion
@@ -265,16 +265,16 @@ namespace TalteLio.Services
             var content = JsonConvert.SerializeObject(request);
             string url = String.Format("{0}/api/Search", webApiSite);
             var response = DoPost(url, content);
-            var lstContext = JsonConvert.DeserializeObject<List<SearchResponse>>(response);
-            return lstContext;
+            var lstSearchResults = JsonConvert.DeserializeObject<List<SearchResponse>>(response);
+            return lstSearchResults;
         }
 
         public List<Rule> GetRules()
         {
             string request = String.Format("{0}/api/Rules", webApiSite);
             var response = DoGet(request);
-            var lstContext = JsonConvert.DeserializeObject<List<Rule>>(response);
-            return lstContext;
+            var lstRules = JsonConvert.DeserializeObject<List<Rule>>(response);
+            return lstRules;
         }
 
         public bool DeleteRule(Guid ruleId)
@@ -618,8 +618,8 @@ namespace TalteLio.Services
         public User GetUser(Guid userId)
         {
             var response = DoGet(String.Format("{0}/api/Users?userId={1}", webApiSite, userId));
-            var image = JsonConvert.DeserializeObject<User>(response);
-            return image;
+            var user = JsonConvert.DeserializeObject<User>(response);
+            return user;
         }
 
         /// <summary>
