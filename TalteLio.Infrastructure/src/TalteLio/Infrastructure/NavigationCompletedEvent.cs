@@ -5,7 +5,7 @@ namespace TalteLio.Infrastructure
     /// <summary>
     /// Payload is a plain string; all publish and subscribe behavior is inherited.
     /// </summary>
-    public class NavigationCompletedEvent : Microsoft.Practices.Prism.Events.CompositePresentationEvent<string>
+    public class NavigationCompletedEvent : CompositePresentationEvent<string>
     {
     }
 }
