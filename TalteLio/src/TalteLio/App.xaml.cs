@@ -32,8 +32,7 @@ namespace TalteLio
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            Exception ee = (Exception)e.ExceptionObject;
-            MessageBoxResult MessageText = MessageBox.Show(e.ExceptionObject.ToString(), "Fatal Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(e.ExceptionObject.ToString(), "Fatal Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
 

@@ -67,19 +67,19 @@ namespace TalteLio
         {
             ErrorDialog errorMessageDialog = new ErrorDialog(e);
             // ShowDialog blocks until the dialog is closed; its result is not used.
-            var res = errorMessageDialog.ShowDialog();
+            errorMessageDialog.ShowDialog();
         }
 
         void UserExceptionOccurred(UserException e)
         {
             NotificationDialog errorMessageDialog = new NotificationDialog(e);
-            var res = errorMessageDialog.ShowDialog();
+            errorMessageDialog.ShowDialog();
         }
 
         void DataLayerExceptionOccurred(DataLayerException e)
         {
             ErrorDialog errorMessageDialog = new ErrorDialog(e);
-            var res = errorMessageDialog.ShowDialog();
+            errorMessageDialog.ShowDialog();
         }
         /// <summary>
         /// Status event notification

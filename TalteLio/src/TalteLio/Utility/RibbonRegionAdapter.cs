@@ -39,12 +39,11 @@ namespace TalteLio.Utility
                                                        case NotifyCollectionChangedAction.Remove:
                                                            foreach (UIElement element in e.OldItems)
                                                            {
-                                                               var tab = element;
                                                                // Removes only tabs still on the ribbon, so a tab
                                                                // already taken off the ribbon elsewhere is skipped.
-                                                               if (regionTarget.Tabs.Contains<UIElement>(tab))
+                                                               if (regionTarget.Tabs.Contains<UIElement>(element))
                                                                {
-                                                                   regionTarget.Tabs.Remove((Tab)tab);
+                                                                   regionTarget.Tabs.Remove((Tab)element);
                                                                }
                                                            }
                                                            break;
