@@ -20,12 +20,6 @@ namespace TalteLio.Layout
             this.CommandBindings.Add(new CommandBinding(MenuCommands.ApplicationExit, applicationExitCommand_Execute));
         }
 
-        static void OnDisplayEntitiesExecuted(object sender, ExecutedRoutedEventArgs e)
-        {
-            MainControl ctl = (MainControl)sender;
-          
-        }
-
         void applicationExitCommand_Execute(object sender, ExecutedRoutedEventArgs e)
         {
             // If hosted inside a browser, let the Page/Frame handle the navigation back
