@@ -25,7 +25,7 @@ namespace TalteLio.Layout
             // If hosted inside a browser, let the Page/Frame handle the navigation back
             if (System.Windows.Interop.BrowserInteropHelper.IsBrowserHosted)
             {
-                var page = (Page)ActiproSoftware.Windows.Media.VisualTreeHelperExtended.GetAncestor(this, typeof(Page));
+                var page = (Page)VisualTreeHelperExtended.GetAncestor(this, typeof(Page));
                 // With no Page ancestor, or no back history, the user is asked to close the
                 // browser instead.
                 if (page != null)
