@@ -93,9 +93,9 @@ namespace TalteLio
 
         void Notification(string notification)
         {
-            StatusChangedDialog startupMessageDialog = new StatusChangedDialog(notification);
+            StatusChangedDialog statusChangedDialog = new StatusChangedDialog(notification);
             // Modal, so a burst of notifications opens one dialog after another.
-            startupMessageDialog.ShowDialog();
+            statusChangedDialog.ShowDialog();
         }
 
     }
