@@ -20,18 +20,12 @@ namespace TalteLio.Layout
             this.CommandBindings.Add(new CommandBinding(MenuCommands.ApplicationExit, applicationExitCommand_Execute));
         }
 
-        static void OnDisplayEntitiesExecuted(object sender, ExecutedRoutedEventArgs e)
-        {
-            MainControl ctl = (MainControl)sender;
-          
-        }
-
         void applicationExitCommand_Execute(object sender, ExecutedRoutedEventArgs e)
         {
             // If hosted inside a browser, let the Page/Frame handle the navigation back
             if (System.Windows.Interop.BrowserInteropHelper.IsBrowserHosted)
             {
-                var page = (Page)ActiproSoftware.Windows.Media.VisualTreeHelperExtended.GetAncestor(this, typeof(Page));
+                var page = (Page)VisualTreeHelperExtended.GetAncestor(this, typeof(Page));
                 // With no Page ancestor, or no back history, the user is asked to close the
                 // browser instead.
                 if (page != null)
