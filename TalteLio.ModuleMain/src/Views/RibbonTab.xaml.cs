@@ -82,86 +82,58 @@ namespace TalteLio.ModuleMain.Views
     }
     private static void OnDisplayEntitiesExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplayEntities();
     }
     private static void OnDisplayMappingDocumentsExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplayMappingDocuments();
     }
     private static void OnDisplayRulesExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplayRules();
     }
     private static void OnDisplayContextsExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplayContexts();
     }
     private static void OnDisplaySearchExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplaySearch();
     }
     private static void OnDisplayHistoryExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplayHistory();
     }
     private static void OnDisplayRequirementsExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplayRequirements();
     }
     private static void OnDisplayDataTypesExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DisplayDataTypes();
     }
     private static void OnImportDatabaseExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.ImportDatabase();
     }
     private static void OnImportSchemaExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.ImportSchema();
     }
     private static void OnTestRestInterfaceExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.TestRestInterface();
     }
     private static void OnPublishEntityExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.PublishEntity();
     }
     private static void OnPublishMappingDocExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.Publish();
     }
     private static void OnDBConnectionsExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.DBConnections();
     }
     private static void OnHelpExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -187,8 +159,6 @@ namespace TalteLio.ModuleMain.Views
     }
     private static void OnAboutExecuted(object sender, ExecutedRoutedEventArgs e)
     {
-      RibbonTab ribbonTab = (RibbonTab)sender;
-
       _mainModule.About();
     }
     private void applicationExitCommand_Execute(object sender, ExecutedRoutedEventArgs e)
