@@ -253,9 +253,6 @@ namespace TalteLio.ModuleMain.ViewModels
             UIServices.SetBusyState();
 
             DataType saveType = null;
-            UserException userException = null;
-            DataLayerException dataException = null;
-            Exception exception = null;
 
             try
             {
@@ -273,18 +270,15 @@ namespace TalteLio.ModuleMain.ViewModels
             }
             catch (UserException ex)
             {
-                userException = ex;
-                _eventAggregator.GetEvent<UserExceptionEvent>().Publish(userException);
+                _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
             }
             catch (DataLayerException ex)
             {
-                dataException = ex;
-                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dataException);
+                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
             }
             catch (Exception ex)
             {
-                exception = ex;
-                _eventAggregator.GetEvent<ExceptionEvent>().Publish(exception);
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
 
         }
@@ -325,8 +319,6 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 UIServices.SetBusyState();
 
-                Exception exception = null;
-
                 try
                 {
                     // The domain delete happens first, so a failing delete leaves the local list
@@ -340,8 +332,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    exception = ex;
-                    _eventAggregator.GetEvent<ExceptionEvent>().Publish(exception);
+                    _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 }
             }
         }

@@ -369,10 +369,6 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void Save()
         {
-            UserException ex = null;
-            DataLayerException dle = null;
-            Exception e = null;
-
             UIServices.SetBusyState();
 
             try
@@ -385,20 +381,17 @@ namespace TalteLio.ModuleMain.ViewModels
 
                 this.Initialise(_selectedEntity.EntityId);
             }
-            catch (UserException uex)
+            catch (UserException ex)
             {
-                ex = uex;
                 _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
             }
-            catch (DataLayerException dex)
+            catch (DataLayerException ex)
             {
-                dle = dex;
-                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dle);
+                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                e = ex1;
-                _eventAggregator.GetEvent<ExceptionEvent>().Publish(e);
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
         }
 

@@ -127,7 +127,6 @@ namespace TalteLio.ModuleMain.ViewModels
         private void Save()
         {
             Guid savedSelectedMappingDocumentId=Guid.Empty;
-            Exception exception = null;
             try
             {
                 UIServices.SetBusyState();
@@ -147,8 +146,7 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 // Failures are published on ExceptionEvent, not rethrown, and any steps that
                 // already ran are not undone.
-                exception = ex;
-                _eventAggregator.GetEvent<ExceptionEvent>().Publish(exception);
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
         }
 

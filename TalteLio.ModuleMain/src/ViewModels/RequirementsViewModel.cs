@@ -140,9 +140,6 @@ namespace TalteLio.ModuleMain.ViewModels
             
             Requirement model = null;
            
-            UserException uex = null;
-            DataLayerException dex = null;
-            Exception ex = null;
 
          
                 
@@ -165,19 +162,16 @@ namespace TalteLio.ModuleMain.ViewModels
                     _eventAggregator.GetEvent<MainModule.RequirementsChangedEvent>().Publish(model.Name + " updated - valid");
                     _eventAggregator.GetEvent<NotificationEvent>().Publish("Requirement(s) saved");
                 }
-                catch (UserException uex2)
+                catch (UserException ex)
                 {
-                    uex = uex2;
-                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(uex);
+                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
                 }
-                catch (DataLayerException dex2)
+                catch (DataLayerException ex)
                 {
-                    dex = dex2;
-                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dex);
+                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ex = ex2;
                     _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 }
             
@@ -221,9 +215,6 @@ namespace TalteLio.ModuleMain.ViewModels
           
             string modelName = null;
 
-            UserException uex = null;
-            DataLayerException dex = null;
-            Exception ex = null;
             
             // Providing confirmation on destructive actions
             result = MessageBox.Show("Are you sure you want to delete requirement  " + SelectedRequirement.Name, "Delete Requirement(s)?", MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -248,19 +239,16 @@ namespace TalteLio.ModuleMain.ViewModels
                     _eventAggregator.GetEvent<NotificationEvent>().Publish("Requirement(s) deleted");
 
                 }
-                catch (UserException uex2)
+                catch (UserException ex)
                 {
-                    uex = uex2;
-                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(uex);
+                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
                 }
-                catch (DataLayerException dex2)
+                catch (DataLayerException ex)
                 {
-                    dex = dex2;
-                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dex);
+                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ex = ex2;
                     _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 }
             }
