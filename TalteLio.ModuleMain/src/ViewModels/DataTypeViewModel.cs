@@ -191,7 +191,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     {
                         // SingleOrDefault gives null when no context is named "Root" and throws
                         // when more than one is.
-                        SelectedDataType.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Root").SingleOrDefault();
+                        SelectedDataType.Context = ModelContexts.Where(c => c.Name == "Root").SingleOrDefault();
                     }
 
                     // Edits on the selected type must re-evaluate CanSave, so the handler below
@@ -364,7 +364,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 // If the selected context is null, then we set this to the root context
                 if (SelectedDataType.Context == null)
                 {
-                    SelectedDataType.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Root").SingleOrDefault();
+                    SelectedDataType.Context = ModelContexts.Where(c => c.Name == "Root").SingleOrDefault();
                 }
             }
 

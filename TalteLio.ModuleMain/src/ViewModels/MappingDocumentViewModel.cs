@@ -286,7 +286,7 @@ namespace TalteLio.ModuleMain.ViewModels
         // make SingleOrDefault throw, and the catch below reports that.
         if (SelectedMappingDocument != null)
         {
-          SelectedMappingDocument = ((IEnumerable<MappingDocument>)ModelMappingDocuments).Cast<MappingDocument>().Where(m => m.MappingDocumentId == SelectedMappingDocument.MappingDocumentId).SingleOrDefault();
+          SelectedMappingDocument = ModelMappingDocuments.Where(m => m.MappingDocumentId == SelectedMappingDocument.MappingDocumentId).SingleOrDefault();
         }
       }
       catch (Exception exception)

@@ -384,7 +384,7 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 if (SelectedRequirement.Context == null)
                 {
-                    SelectedRequirement.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Project").SingleOrDefault<Context>();
+                    SelectedRequirement.Context = ModelContexts.Where(c => c.Name == "Project").SingleOrDefault<Context>();
                 }
             }
         }
@@ -440,7 +440,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     {
                         // SingleOrDefault gives null when no context is named "Project" and throws
                         // when more than one is.
-                        selectedRequirement.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Project").SingleOrDefault<Context>();
+                        selectedRequirement.Context = ModelContexts.Where(c => c.Name == "Project").SingleOrDefault<Context>();
                     }
 
             
