@@ -240,9 +240,8 @@ namespace TalteLio.ModuleMain.ViewModels
             // The placeholder alias marks the unsaved entry. Selecting it immediately enables
             // Delete, Test and Save.
             newConnection.DbAlias = "[new]";
-            DbConnection added = newConnection;
-            this.ModelConnections.Add(added);
-            this.SelectedConnection = added;
+            this.ModelConnections.Add(newConnection);
+            this.SelectedConnection = newConnection;
         }
 
         #endregion

@@ -112,12 +112,9 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private ObservableCollection<Context> GetContextList()
         {
-            ObservableCollection<Context> theList;
-
             try
             {
-                theList = new ObservableCollection<Context>(_domainProxy.GetContexts());
-                return theList;
+                return new ObservableCollection<Context>(_domainProxy.GetContexts());
             }
             catch
             {
@@ -258,9 +255,7 @@ namespace TalteLio.ModuleMain.ViewModels
         {
             get
             {
-                IDbObjectQuery dbObjectQuery;
-                dbObjectQuery = DbObjectQueryFactory.GetDbObjectQuery(_domainProxy, SelectedConnection.Vendor);
-                return dbObjectQuery;
+                return DbObjectQueryFactory.GetDbObjectQuery(_domainProxy, SelectedConnection.Vendor);
             }
         }
 

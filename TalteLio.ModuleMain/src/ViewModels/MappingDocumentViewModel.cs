@@ -683,11 +683,7 @@ namespace TalteLio.ModuleMain.ViewModels
     {
       get
       {
-        Entity selectedEntity = null;
-
-        selectedEntity = SelectedMappingDocument == null ? null : SelectedMappingDocument.SourceEntity;
-
-        return selectedEntity;
+        return SelectedMappingDocument == null ? null : SelectedMappingDocument.SourceEntity;
       }
       set
       {
@@ -717,11 +713,7 @@ namespace TalteLio.ModuleMain.ViewModels
     {
       get
       {
-        Entity selectedEntity = null;
-
-        selectedEntity = SelectedMappingDocument == null ? null : SelectedMappingDocument.DestinationEntity;
-
-        return selectedEntity;
+        return SelectedMappingDocument == null ? null : SelectedMappingDocument.DestinationEntity;
       }
       set
       {

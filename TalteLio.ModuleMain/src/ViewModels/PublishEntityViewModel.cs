@@ -574,9 +574,7 @@ namespace TalteLio.ModuleMain.ViewModels
         /// <returns></returns>
         ObservableCollection<Context> GetContextList()
         {
-            ObservableCollection<Context> result;
-            result = new ObservableCollection<Context>(_domainProxy.GetContexts());
-            return result;
+            return new ObservableCollection<Context>(_domainProxy.GetContexts());
         }
         /// <summary>
         /// Returns a collection of Entities

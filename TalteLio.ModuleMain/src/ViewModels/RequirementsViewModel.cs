@@ -184,17 +184,13 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void CreateRequirement()
         {
-            Requirement newModel = null;
-
             var model = new Requirement();
             // Marked user-defined so that CanDeleteRequirement allows deleting it. It is only
             // added to the list and is not persisted until Save.
             model.IsUserDefinedType = true;
 
-            newModel = model;
-            
-            ModelRequirements.Add(newModel);
-            SelectedRequirement = newModel;
+            ModelRequirements.Add(model);
+            SelectedRequirement = model;
         }
 
         /// <summary>
@@ -365,10 +361,7 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private ObservableCollection<Requirement> GetRequirements()
         {
-            ObservableCollection<Requirement> modelRequirements = null;
-
-            modelRequirements = new ObservableCollection<Requirement>(_domainProxy.GetRequirements());
-            return modelRequirements;
+            return new ObservableCollection<Requirement>(_domainProxy.GetRequirements());
         }
 
         public void RefreshContexts(string msg)
