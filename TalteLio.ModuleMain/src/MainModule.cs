@@ -469,24 +469,20 @@ namespace TalteLio.ModuleMain
             }
         }
 
-        /// <summary>
-        /// The variable name matches ImportDatabase, but this builds an ImportSchemaViewModel with
-        /// its own title.
-        /// </summary>
         public void ImportSchema()
         {
-            ImportSchemaViewModel idvm = null;
+            ImportSchemaViewModel isvm = null;
             IRegion mainregion = null;
 
             try
             {
                 UIServices.SetBusyState();
-                idvm = new ImportSchemaViewModel(_eventAggregator, _domainProxy);
-                idvm.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/DatabaseTable.png"));
-                idvm.Title = "Import Schema";
+                isvm = new ImportSchemaViewModel(_eventAggregator, _domainProxy);
+                isvm.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/DatabaseTable.png"));
+                isvm.Title = "Import Schema";
                 mainregion = _regionManager.Regions[RegionNames.MainRegion];
-                IRegionManager idvmrm = mainregion.Add(idvm);
-                mainregion.Activate(idvm);
+                IRegionManager isvmrm = mainregion.Add(isvm);
+                mainregion.Activate(isvm);
             }
             catch (Exception ex)
             {
@@ -556,7 +552,7 @@ namespace TalteLio.ModuleMain
                 pvm.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/Export.png"));
                 pvm.Title = "Publish";
                 mainregion = _regionManager.Regions[RegionNames.MainRegion];
-                IRegionManager radvmrm = mainregion.Add(pvm);
+                IRegionManager pvmrm = mainregion.Add(pvm);
                 mainregion.Activate(pvm);
             }
             catch (Exception ex)

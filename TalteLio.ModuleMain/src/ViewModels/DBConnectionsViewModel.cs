@@ -309,13 +309,13 @@ namespace TalteLio.ModuleMain.ViewModels
 
             try
             {
-                string objectQuery;
+                string connectionString;
                 
-                objectQuery = this.SelectedConnection.ConnectionString;
+                connectionString = this.SelectedConnection.ConnectionString;
                 // The query implementation is chosen from the selected connection's Vendor, so
                 // changing the vendor changes how the test connects.
                 DataLayer.IDbObjectQuery sourceObjectQuery = DataLayer.DbObjectQueryFactory.GetDbObjectQuery(_domainProxy, this.SelectedConnection.Vendor);
-                bool connectStatus = sourceObjectQuery.TestConnection(objectQuery);
+                bool connectStatus = sourceObjectQuery.TestConnection(connectionString);
                 MessageBoxResult result = connectStatus
                     ? MessageBox.Show("Connection Successful", "Connection Confirmation", MessageBoxButton.OK, MessageBoxImage.Information)
                     : MessageBox.Show("Connection Failed", "Connection Confirmation", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -498,16 +498,16 @@ namespace TalteLio.ModuleMain.ViewModels
         {
             get
             {
-                ObservableCollection<int> _modelOccurrences = null;
+                ObservableCollection<int> occurrences = null;
                 int i = 0;
 
-                _modelOccurrences = new ObservableCollection<int>();
+                occurrences = new ObservableCollection<int>();
                 for (i = 0; i <= 10; i++)
                 {
-                    _modelOccurrences.Add(i);
+                    occurrences.Add(i);
                 }
 
-                return _modelOccurrences;
+                return occurrences;
             }
         }
 

@@ -133,12 +133,12 @@ namespace TalteLio.ModuleMain.ViewModels
         UIServices.SetBusyState();
 
         var id = SelectedMappingDocument.MappingDocumentId;
-        var savedEntity = _domainProxy.SaveMappingDocument(SelectedMappingDocument);
+        var savedDocument = _domainProxy.SaveMappingDocument(SelectedMappingDocument);
 
         // Reloads everything from the proxy, which moves the selection to the first document in
         // the list, so the saved document is selected again.
         Initialise();
-        SelectedMappingDocument = savedEntity;
+        SelectedMappingDocument = savedDocument;
 
         // This instance is also subscribed to this event, so publishing it runs
         // RefreshMappingDocuments here as well as in other views.

@@ -36,8 +36,8 @@ namespace TalteLio.ModuleMain.ViewModels
             RemoveCommand = new DelegateCommand(RemoveImage, CanRemoveImage);
 
             // Subscribe to the eventaggregator so I can keep my lists up to date
-            var prt = _eventAggregator.GetEvent<MainModule.RequirementsChangedEvent>().Subscribe(RefreshImages);
-            var pimrt = _eventAggregator.GetEvent<MainModule.MappingDocumentsChangedEvent>().Subscribe(RefreshImages);
+            var requirementsSubscriptionToken = _eventAggregator.GetEvent<MainModule.RequirementsChangedEvent>().Subscribe(RefreshImages);
+            var mappingDocumentsSubscriptionToken = _eventAggregator.GetEvent<MainModule.MappingDocumentsChangedEvent>().Subscribe(RefreshImages);
 
             // Initialise the screen
             Initialise(mappingDocumentId);

@@ -181,7 +181,7 @@ namespace TalteLio.ModuleMain.ViewModels
         private Boolean CanAddInstance()
         {
             List<Mapping> parentMappings;
-            Int32 lastDescendantId;
+            Int32 lastInstanceIndex;
 
             if (_selectedMapping != null)
             {
@@ -192,11 +192,11 @@ namespace TalteLio.ModuleMain.ViewModels
                     parentMappings = this.MappingDocument.Mappings.Where(a => a.DestinationAttribute != null && a.DestinationAttribute.AttributeId == _selectedMapping.DestinationAttributeId).OrderByDescending(a => a.DestinationAttributeIndex).ToList();
                     if (parentMappings.Count > 0)
                     {
-                        lastDescendantId = parentMappings[0].DestinationAttributeIndex;
+                        lastInstanceIndex = parentMappings[0].DestinationAttributeIndex;
                         // MaxOccurs 0 means the field may repeat without limit. Indexes start at
                         // 0, so with MaxOccurs 3 the instances are 0, 1 and 2, and adding is
                         // allowed only while the highest index is below 2.
-                        if (lastDescendantId < _selectedMapping.DestinationAttribute.MaxOccurs - 1 || _selectedMapping.DestinationAttribute.MaxOccurs == 0)
+                        if (lastInstanceIndex < _selectedMapping.DestinationAttribute.MaxOccurs - 1 || _selectedMapping.DestinationAttribute.MaxOccurs == 0)
                             return true;
                     }
                 }
@@ -223,7 +223,7 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void AddInstance()
         {
-            Int32 lastDescendantId;
+            Int32 lastInstanceIndex;
             Guid entityTypeId;
             Int32 insertIndex;
             Attribute entityAttribute;
@@ -231,7 +231,7 @@ namespace TalteLio.ModuleMain.ViewModels
             List<Attribute> entityAttributes;
 
             List<Mapping> parentMappings = this.MappingDocument.Mappings.Where(a => a.DestinationAttribute != null && a.DestinationAttribute.AttributeId == _selectedMapping.DestinationAttributeId).OrderByDescending(a => a.DestinationAttributeIndex).ToList();
-            lastDescendantId = parentMappings.Select(a => a.DestinationAttributeIndex).FirstOrDefault();
+            lastInstanceIndex = parentMappings.Select(a => a.DestinationAttributeIndex).FirstOrDefault();
             insertIndex = this.MappingDocument.Mappings.IndexOf(this.SelectedMapping);
 
             // This moves past the selected row and every following row whose ParentHierarchy
@@ -265,7 +265,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     descendantMapping.ParentHierarchy = a.ParentHierarchy;
                     // Every row of the new instance gets one index above the highest existing one.
                     // If the highest is 1, all inserted rows get 2.
-                    descendantMapping.DestinationAttributeIndex = lastDescendantId + 1;
+                    descendantMapping.DestinationAttributeIndex = lastInstanceIndex + 1;
                     this.MappingDocument.Mappings.Insert(insertIndex++, descendantMapping);
                 }
             }
@@ -280,7 +280,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 descendantMapping.Rule = _domainProxy.GetRule(StaticRules.EmptyRuleId);
                 descendantMapping.OrderNumber = _selectedMapping.OrderNumber;
                 descendantMapping.ParentHierarchy = _selectedMapping.DestinationAttribute.ParentHierarchy;
-                descendantMapping.DestinationAttributeIndex = lastDescendantId + 1;
+                descendantMapping.DestinationAttributeIndex = lastInstanceIndex + 1;
                 this.MappingDocument.Mappings.Insert(insertIndex++, descendantMapping);
             }
 

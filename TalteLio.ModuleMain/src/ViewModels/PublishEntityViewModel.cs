@@ -84,7 +84,7 @@ namespace TalteLio.ModuleMain.ViewModels
             Initialise("");
 
         }
-        void Initialise(String x)
+        void Initialise(String msg)
         {
             RefreshContexts("");
             // An existing filter is kept, because RefreshContexts has already restored it by id.

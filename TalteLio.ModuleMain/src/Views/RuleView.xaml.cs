@@ -7,7 +7,7 @@ namespace TalteLio.ModuleMain.Views
     {
         public RuleView()
         {
-            // grdEntities and TxtRuleDetails stay null until this call assigns them.
+            // grdRules and TxtRuleDetails stay null until this call assigns them.
             InitializeComponent();
         }
     }
