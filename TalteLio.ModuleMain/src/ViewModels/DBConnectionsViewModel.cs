@@ -10,6 +10,7 @@ using System.Linq;
 using System.Windows;
 using TalteLio.Contracts;
 using TalteLio.Domain.Model;
+using TalteLio.Domain.Services;
 using TalteLio.Infrastructure;
 
 
@@ -191,7 +192,7 @@ namespace TalteLio.ModuleMain.ViewModels
             IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForAssembly();
             // OpenOrCreate lets the first run, before any save, read an empty new file instead of
             // throwing. The StreamReader below owns this stream and closes it when disposed.
-            IsolatedStorageFileStream stream = new IsolatedStorageFileStream("DbConnections.txt", FileMode.OpenOrCreate, store);
+            IsolatedStorageFileStream stream = new IsolatedStorageFileStream(SaveLoadServices.msDbConnectionFileName, FileMode.OpenOrCreate, store);
 
             using (StreamReader sr = new StreamReader(stream))
             {
@@ -356,7 +357,7 @@ namespace TalteLio.ModuleMain.ViewModels
             // FileMode.Create truncates the existing file, so deleted connections do not survive.
             // The whole list is rewritten in collection order, and that order decides which entry
             // the reload selects.
-            IsolatedStorageFileStream stream = new IsolatedStorageFileStream("DbConnections.txt", FileMode.Create, store);
+            IsolatedStorageFileStream stream = new IsolatedStorageFileStream(SaveLoadServices.msDbConnectionFileName, FileMode.Create, store);
             using (StreamWriter sw = new StreamWriter(stream))
             {
                 foreach (var connection in this.ModelConnections)
