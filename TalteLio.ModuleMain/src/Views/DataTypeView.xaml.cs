@@ -1,11 +1,5 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
-using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace TalteLio.ModuleMain.Views
 {

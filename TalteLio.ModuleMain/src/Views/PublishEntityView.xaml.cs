@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.CodeDom.Compiler;
-using System.Windows.Markup;
-using System.Resources;
 namespace TalteLio.ModuleMain.Views
 {
 	public partial class PublishEntityView : UserControl
