@@ -11,7 +11,7 @@ namespace TalteLio.ModuleMain.Views
     {
         public EntitiesView()
         {
-            // Assigns grdEntities, the columns, CboContext, txtBox and both check boxes; each
+            // Assigns grdEntities, the columns, CboContext, txtSearchText and both check boxes; each
             // stays null until this call returns.
             InitializeComponent();
         }
