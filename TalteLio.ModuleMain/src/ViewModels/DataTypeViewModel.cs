@@ -191,7 +191,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     {
                         // SingleOrDefault gives null when no context is named "Root" and throws
                         // when more than one is.
-                        SelectedDataType.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Root").SingleOrDefault();
+                        SelectedDataType.Context = ModelContexts.Where(c => c.Name == "Root").SingleOrDefault();
                     }
 
                     // Edits on the selected type must re-evaluate CanSave, so the handler below
@@ -253,9 +253,6 @@ namespace TalteLio.ModuleMain.ViewModels
             UIServices.SetBusyState();
 
             DataType saveType = null;
-            UserException userException = null;
-            DataLayerException dataException = null;
-            Exception exception = null;
 
             try
             {
@@ -273,18 +270,15 @@ namespace TalteLio.ModuleMain.ViewModels
             }
             catch (UserException ex)
             {
-                userException = ex;
-                _eventAggregator.GetEvent<UserExceptionEvent>().Publish(userException);
+                _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
             }
             catch (DataLayerException ex)
             {
-                dataException = ex;
-                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dataException);
+                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
             }
             catch (Exception ex)
             {
-                exception = ex;
-                _eventAggregator.GetEvent<ExceptionEvent>().Publish(exception);
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
 
         }
@@ -325,8 +319,6 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 UIServices.SetBusyState();
 
-                Exception exception = null;
-
                 try
                 {
                     // The domain delete happens first, so a failing delete leaves the local list
@@ -340,8 +332,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    exception = ex;
-                    _eventAggregator.GetEvent<ExceptionEvent>().Publish(exception);
+                    _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 }
             }
         }
@@ -373,7 +364,7 @@ namespace TalteLio.ModuleMain.ViewModels
                 // If the selected context is null, then we set this to the root context
                 if (SelectedDataType.Context == null)
                 {
-                    SelectedDataType.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Root").SingleOrDefault();
+                    SelectedDataType.Context = ModelContexts.Where(c => c.Name == "Root").SingleOrDefault();
                 }
             }
 

@@ -369,10 +369,6 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void Save()
         {
-            UserException ex = null;
-            DataLayerException dle = null;
-            Exception e = null;
-
             UIServices.SetBusyState();
 
             try
@@ -385,20 +381,17 @@ namespace TalteLio.ModuleMain.ViewModels
 
                 this.Initialise(_selectedEntity.EntityId);
             }
-            catch (UserException uex)
+            catch (UserException ex)
             {
-                ex = uex;
                 _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
             }
-            catch (DataLayerException dex)
+            catch (DataLayerException ex)
             {
-                dle = dex;
-                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dle);
+                _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                e = ex1;
-                _eventAggregator.GetEvent<ExceptionEvent>().Publish(e);
+                _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
             }
         }
 
@@ -505,16 +498,16 @@ namespace TalteLio.ModuleMain.ViewModels
         {
             get
             {
-                ObservableCollection<int> _modelOccurrences = null;
+                ObservableCollection<int> occurrences = null;
                 int i = 0;
 
-                _modelOccurrences = new ObservableCollection<int>();
+                occurrences = new ObservableCollection<int>();
                 for (i = 0; i <= 10; i++)
                 {
-                    _modelOccurrences.Add(i);
+                    occurrences.Add(i);
                 }
 
-                return _modelOccurrences;
+                return occurrences;
             }
         }
 

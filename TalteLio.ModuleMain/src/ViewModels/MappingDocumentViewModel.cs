@@ -133,12 +133,12 @@ namespace TalteLio.ModuleMain.ViewModels
         UIServices.SetBusyState();
 
         var id = SelectedMappingDocument.MappingDocumentId;
-        var savedEntity = _domainProxy.SaveMappingDocument(SelectedMappingDocument);
+        var savedDocument = _domainProxy.SaveMappingDocument(SelectedMappingDocument);
 
         // Reloads everything from the proxy, which moves the selection to the first document in
         // the list, so the saved document is selected again.
         Initialise();
-        SelectedMappingDocument = savedEntity;
+        SelectedMappingDocument = savedDocument;
 
         // This instance is also subscribed to this event, so publishing it runs
         // RefreshMappingDocuments here as well as in other views.
@@ -286,7 +286,7 @@ namespace TalteLio.ModuleMain.ViewModels
         // make SingleOrDefault throw, and the catch below reports that.
         if (SelectedMappingDocument != null)
         {
-          SelectedMappingDocument = ((IEnumerable<MappingDocument>)ModelMappingDocuments).Cast<MappingDocument>().Where(m => m.MappingDocumentId == SelectedMappingDocument.MappingDocumentId).SingleOrDefault();
+          SelectedMappingDocument = ModelMappingDocuments.Where(m => m.MappingDocumentId == SelectedMappingDocument.MappingDocumentId).SingleOrDefault();
         }
       }
       catch (Exception exception)
@@ -683,11 +683,7 @@ namespace TalteLio.ModuleMain.ViewModels
     {
       get
       {
-        Entity selectedEntity = null;
-
-        selectedEntity = SelectedMappingDocument == null ? null : SelectedMappingDocument.SourceEntity;
-
-        return selectedEntity;
+        return SelectedMappingDocument == null ? null : SelectedMappingDocument.SourceEntity;
       }
       set
       {
@@ -717,11 +713,7 @@ namespace TalteLio.ModuleMain.ViewModels
     {
       get
       {
-        Entity selectedEntity = null;
-
-        selectedEntity = SelectedMappingDocument == null ? null : SelectedMappingDocument.DestinationEntity;
-
-        return selectedEntity;
+        return SelectedMappingDocument == null ? null : SelectedMappingDocument.DestinationEntity;
       }
       set
       {

@@ -140,9 +140,6 @@ namespace TalteLio.ModuleMain.ViewModels
             
             Requirement model = null;
            
-            UserException uex = null;
-            DataLayerException dex = null;
-            Exception ex = null;
 
          
                 
@@ -165,19 +162,16 @@ namespace TalteLio.ModuleMain.ViewModels
                     _eventAggregator.GetEvent<MainModule.RequirementsChangedEvent>().Publish(model.Name + " updated - valid");
                     _eventAggregator.GetEvent<NotificationEvent>().Publish("Requirement(s) saved");
                 }
-                catch (UserException uex2)
+                catch (UserException ex)
                 {
-                    uex = uex2;
-                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(uex);
+                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
                 }
-                catch (DataLayerException dex2)
+                catch (DataLayerException ex)
                 {
-                    dex = dex2;
-                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dex);
+                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ex = ex2;
                     _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 }
             
@@ -190,17 +184,13 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private void CreateRequirement()
         {
-            Requirement newModel = null;
-
             var model = new Requirement();
             // Marked user-defined so that CanDeleteRequirement allows deleting it. It is only
             // added to the list and is not persisted until Save.
             model.IsUserDefinedType = true;
 
-            newModel = model;
-            
-            ModelRequirements.Add(newModel);
-            SelectedRequirement = newModel;
+            ModelRequirements.Add(model);
+            SelectedRequirement = model;
         }
 
         /// <summary>
@@ -221,9 +211,6 @@ namespace TalteLio.ModuleMain.ViewModels
           
             string modelName = null;
 
-            UserException uex = null;
-            DataLayerException dex = null;
-            Exception ex = null;
             
             // Providing confirmation on destructive actions
             result = MessageBox.Show("Are you sure you want to delete requirement  " + SelectedRequirement.Name, "Delete Requirement(s)?", MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -248,19 +235,16 @@ namespace TalteLio.ModuleMain.ViewModels
                     _eventAggregator.GetEvent<NotificationEvent>().Publish("Requirement(s) deleted");
 
                 }
-                catch (UserException uex2)
+                catch (UserException ex)
                 {
-                    uex = uex2;
-                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(uex);
+                    _eventAggregator.GetEvent<UserExceptionEvent>().Publish(ex);
                 }
-                catch (DataLayerException dex2)
+                catch (DataLayerException ex)
                 {
-                    dex = dex2;
-                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(dex);
+                    _eventAggregator.GetEvent<DataLayerExceptionEvent>().Publish(ex);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    ex = ex2;
                     _eventAggregator.GetEvent<ExceptionEvent>().Publish(ex);
                 }
             }
@@ -377,10 +361,7 @@ namespace TalteLio.ModuleMain.ViewModels
 
         private ObservableCollection<Requirement> GetRequirements()
         {
-            ObservableCollection<Requirement> modelRequirements = null;
-
-            modelRequirements = new ObservableCollection<Requirement>(_domainProxy.GetRequirements());
-            return modelRequirements;
+            return new ObservableCollection<Requirement>(_domainProxy.GetRequirements());
         }
 
         public void RefreshContexts(string msg)
@@ -396,7 +377,7 @@ namespace TalteLio.ModuleMain.ViewModels
             {
                 if (SelectedRequirement.Context == null)
                 {
-                    SelectedRequirement.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Project").SingleOrDefault<Context>();
+                    SelectedRequirement.Context = ModelContexts.Where(c => c.Name == "Project").SingleOrDefault<Context>();
                 }
             }
         }
@@ -452,7 +433,7 @@ namespace TalteLio.ModuleMain.ViewModels
                     {
                         // SingleOrDefault gives null when no context is named "Project" and throws
                         // when more than one is.
-                        selectedRequirement.Context = ModelContexts.Cast<Context>().Where(c => c.Name == "Project").SingleOrDefault<Context>();
+                        selectedRequirement.Context = ModelContexts.Where(c => c.Name == "Project").SingleOrDefault<Context>();
                     }
 
             

@@ -1,11 +1,5 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
-using System.Windows.Markup;
-using System.Windows.Media.Animation;
 using ActiproSoftware.Windows.Controls.DataGrid;
 
 namespace TalteLio.ModuleMain.Views
@@ -17,7 +11,7 @@ namespace TalteLio.ModuleMain.Views
     {
         public EntitiesView()
         {
-            // Assigns grdEntities, the columns, CboContext, txtBox and both check boxes; each
+            // Assigns grdEntities, the columns, CboContext, txtSearchText and both check boxes; each
             // stays null until this call returns.
             InitializeComponent();
         }
