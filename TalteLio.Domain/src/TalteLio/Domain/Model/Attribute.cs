@@ -267,7 +267,6 @@ namespace TalteLio.Domain.Model
         {
             get
             {
-                int errorCount = PropertyErrors.Count;
                 string error = null;
                 switch (columnName)
                 {
@@ -304,7 +303,7 @@ namespace TalteLio.Domain.Model
                 }
                 else
                 {
-                    bool removed = PropertyErrors.Remove(columnName);
+                    PropertyErrors.Remove(columnName);
                 }
                 // Raised after every lookup so bound views re-read the overall error state.
                 NotifyPropertyChanged(StringTable.ReadString(1));

@@ -359,7 +359,6 @@ namespace TalteLio.Domain.Model
 			string error = "";
 
 		    string[] parameters = null;
-		    string thisParameter = null;
 		    
             // A null parameter string is never validated and gives an empty error, which the
             // indexer treats as no error.
@@ -383,8 +382,7 @@ namespace TalteLio.Domain.Model
 				// (char)30 + (char)30 + "b" yields an empty middle entry.
 				foreach (var item in parameters)
 				{
-					thisParameter = item;
-					if (thisParameter == "")
+					if (item == "")
 					{
 						// An intended empty value has to be typed as two single quotes, because a
 						// truly empty entry is always treated as an error.

@@ -159,9 +159,7 @@ namespace TalteLio.Domain.Model
         {
             // Example output: "MappingDocumentId=<guid>, VersionName=v2". A null VersionName adds
             // nothing after its equals sign.
-            var v = string.Concat("MappingDocumentId=", MappingDocumentId, ", VersionName=", VersionName);
-
-            return v;
+            return string.Concat("MappingDocumentId=", MappingDocumentId, ", VersionName=", VersionName);
         }
 
         public override bool Equals(object obj)
@@ -189,7 +187,6 @@ namespace TalteLio.Domain.Model
             // error removed.
             get
             {
-                var ppCount = PropertyErrors.Count;
                 string error = null;
 
                 switch (columnName)

@@ -162,9 +162,7 @@ namespace TalteLio.Domain.Model
         {
             // Example output: "EntityId=<guid>, VersionName=v2". A null VersionName leaves the
             // text ending in the equals sign.
-            var pdString = string.Concat("EntityId=", EntityId, ", VersionName=", VersionName);
-
-            return pdString;
+            return string.Concat("EntityId=", EntityId, ", VersionName=", VersionName);
         }
 
         public override bool Equals(object obj)
@@ -193,7 +191,6 @@ namespace TalteLio.Domain.Model
             // error.
             get
             {
-                var ppCount = PropertyErrors.Count;
                 string error = null;
 
                 switch (columnName)
