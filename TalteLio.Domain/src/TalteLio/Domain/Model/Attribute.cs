@@ -136,14 +136,14 @@ namespace TalteLio.Domain.Model
         { 
             get 
             {
-                string hicn = Name;
+                string hierarchicalName = Name;
                 // With no parent the hierarchical name is Name alone; otherwise the parent path is
                 // joined to Name with the string-table separator.
                 if (ParentHierarchy != null)
                 {
-                    hicn = ParentHierarchy + StringTable.ReadString(711) + hicn;
+                    hierarchicalName = ParentHierarchy + StringTable.ReadString(711) + hierarchicalName;
                 }
-                return hicn;
+                return hierarchicalName;
             } 
         }
 

@@ -22,7 +22,7 @@ namespace TalteLio.Domain.Model
         /// </summary>
         private Guid _publishedDocumentId = Guid.Empty;
         private Guid _mappingDocumentId;
-        private DateTime _mappinDocumentLastUpdated;
+        private DateTime _mappingDocumentLastUpdated;
         private int _documentTypeId;
         #endregion
 
@@ -112,10 +112,10 @@ namespace TalteLio.Domain.Model
         [NotMapped]
         public DateTime ItemLastUpdated
         {
-            get { return _mappinDocumentLastUpdated; }
+            get { return _mappingDocumentLastUpdated; }
             set
             {
-                _mappinDocumentLastUpdated = value;
+                _mappingDocumentLastUpdated = value;
                 NotifyPropertyChanged("ItemLastUpdated");
             }
         }
