@@ -25,7 +25,7 @@ namespace TalteLio.Domain.Model
             get { return _description; }
             // A null description is stored but raises no change notification, so bindings keep
             // showing the old text until another change.
-            set { _description = value; if (value != null) NotifyPropertyChanged("Description"); ;}
+            set { _description = value; if (value != null) NotifyPropertyChanged("Description"); }
         }
         public bool IsUserDefinedType { get { return _isUserDefinedType; } set { _isUserDefinedType = value; NotifyPropertyChanged("IsUserDefinedType"); } }
         public Guid SubscriptionId { get { return _subscriptionId; } set { _subscriptionId = value; } }

@@ -147,7 +147,7 @@ namespace TalteLio.Domain.Model
                     {
                         // A null password becomes empty text, so the result ends in "Password=;"
                         // rather than in nothing.
-                        string dbPassword = this.Password != null ? this.Password.ToString() : "";
+                        string dbPassword = this.Password != null ? this.Password : "";
                         result = result + "User Id=" + this.UserId + ";Password=" + dbPassword + ";";
                     }
                 }
