@@ -136,14 +136,14 @@ namespace TalteLio.Domain.Model
         { 
             get 
             {
-                string hicn = Name;
+                string hierarchicalName = Name;
                 // With no parent the hierarchical name is Name alone; otherwise the parent path is
                 // joined to Name with the string-table separator.
                 if (ParentHierarchy != null)
                 {
-                    hicn = ParentHierarchy + StringTable.ReadString(711) + hicn;
+                    hierarchicalName = ParentHierarchy + StringTable.ReadString(711) + hierarchicalName;
                 }
-                return hicn;
+                return hierarchicalName;
             } 
         }
 
@@ -267,7 +267,6 @@ namespace TalteLio.Domain.Model
         {
             get
             {
-                int errorCount = PropertyErrors.Count;
                 string error = null;
                 switch (columnName)
                 {
@@ -304,7 +303,7 @@ namespace TalteLio.Domain.Model
                 }
                 else
                 {
-                    bool removed = PropertyErrors.Remove(columnName);
+                    PropertyErrors.Remove(columnName);
                 }
                 // Raised after every lookup so bound views re-read the overall error state.
                 NotifyPropertyChanged(StringTable.ReadString(1));

@@ -22,7 +22,7 @@ namespace TalteLio.Domain.Model
         /// </summary>
         private Guid _publishedDocumentId = Guid.Empty;
         private Guid _mappingDocumentId;
-        private DateTime _mappinDocumentLastUpdated;
+        private DateTime _mappingDocumentLastUpdated;
         private int _documentTypeId;
         #endregion
 
@@ -112,10 +112,10 @@ namespace TalteLio.Domain.Model
         [NotMapped]
         public DateTime ItemLastUpdated
         {
-            get { return _mappinDocumentLastUpdated; }
+            get { return _mappingDocumentLastUpdated; }
             set
             {
-                _mappinDocumentLastUpdated = value;
+                _mappingDocumentLastUpdated = value;
                 NotifyPropertyChanged("ItemLastUpdated");
             }
         }
@@ -159,9 +159,7 @@ namespace TalteLio.Domain.Model
         {
             // Example output: "MappingDocumentId=<guid>, VersionName=v2". A null VersionName adds
             // nothing after its equals sign.
-            var v = string.Concat("MappingDocumentId=", MappingDocumentId, ", VersionName=", VersionName);
-
-            return v;
+            return string.Concat("MappingDocumentId=", MappingDocumentId, ", VersionName=", VersionName);
         }
 
         public override bool Equals(object obj)
@@ -189,7 +187,6 @@ namespace TalteLio.Domain.Model
             // error removed.
             get
             {
-                var ppCount = PropertyErrors.Count;
                 string error = null;
 
                 switch (columnName)
