@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using ActiproSoftware.Windows.Controls.Docking;
+using TalteLio.Domain.Model;
 using TalteLio.Infrastructure;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
@@ -31,7 +32,7 @@ namespace TalteLio.ModuleMain.ViewModels
             Version = assembly.GetName().Version.ToString();
             Copyright = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright;
 
-            _eventAggregator.GetEvent<StatusChangedEvent>().Publish("Ready");
+            _eventAggregator.GetEvent<StatusChangedEvent>().Publish(Status.Ready);
         }
 
         #endregion

@@ -106,7 +106,7 @@ namespace TalteLio.ModuleMain.ViewModels
         }
       }
 
-      _eventAggregator.GetEvent<StatusChangedEvent>().Publish("Ready");
+      _eventAggregator.GetEvent<StatusChangedEvent>().Publish(Status.Ready);
     }
 
     #region Document

@@ -50,7 +50,7 @@ namespace TalteLio.ModuleMain.ViewModels
             _eventAggregator.GetEvent<MainModule.RequirementsChangedEvent>().Subscribe(RefreshRequirements);
             _eventAggregator.GetEvent<MainModule.ContextsChangedEvent>().Subscribe(RefreshContexts);
 
-            _eventAggregator.GetEvent<StatusChangedEvent>().Publish("Ready");
+            _eventAggregator.GetEvent<StatusChangedEvent>().Publish(Status.Ready);
 
             Initialise("");
         }
@@ -271,7 +271,7 @@ namespace TalteLio.ModuleMain.ViewModels
             // Edits are discarded by reloading contexts and requirements from the proxy, which
             // also resets the selection to the first requirement.
             Initialise("");
-            _eventAggregator.GetEvent<StatusChangedEvent>().Publish("Ready");
+            _eventAggregator.GetEvent<StatusChangedEvent>().Publish(Status.Ready);
         }
 
         public ObservableCollection<Requirement> ModelRequirements
